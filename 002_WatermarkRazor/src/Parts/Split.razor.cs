@@ -1,0 +1,5 @@
+namespace Watermark.Razor.Parts;
+
+public partial class Split
+{
+}
