@@ -1,0 +1,1 @@
+namespace Watermark.Shared.Models;
