@@ -4,6 +4,7 @@ namespace Watermark.Andorid
     {
         public MainPage()
         {
+            InitializeComponent();
         }
  
         /// <summary>
