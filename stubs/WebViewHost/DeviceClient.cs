@@ -1,0 +1,57 @@
+// Stand-in for the phone: replaces only ClientInstance's members that touch the device.
+// Haptics and the status bar do nothing; the file picker hands out the images of the folder
+// WATERMARK_PICK one per call in name order; saving writes into Global.AppPath.OutputFolder.
+using Watermark.Andorid;
+using Watermark.Shared.Models;
+
+namespace WebViewHost
+{
+    public class DeviceClient : ClientInstance
+    {
+        static readonly string[] imageExtensions = [".jpg", ".jpeg", ".png"];
+
+        int picked;
+
+        public DeviceClient(APIHelper api, WMDesignFunc designFunc) : base(api, designFunc)
+        {
+        }
+
+        /// <summary>剪贴板的内容</summary>
+        public string Text { get; private set; }
+
+        public override string GetVersion()
+        {
+            return typeof(ClientInstance).Assembly.GetName().Version.ToString();
+        }
+
+        public override void Haptic()
+        {
+        }
+
+        public override void SetColor(string hex)
+        {
+        }
+
+        public override Task SetTextAsync(string text)
+        {
+            Text = text;
+            return Task.CompletedTask;
+        }
+
+        public override Task<string> PickAsync()
+        {
+            var folder = Environment.GetEnvironmentVariable("WATERMARK_PICK");
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return Task.FromResult<string>(null);
+            var images = Directory.GetFiles(folder)
+                .Where(f => imageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .Order(StringComparer.Ordinal).ToArray();
+            if (images.Length == 0) return Task.FromResult<string>(null);
+            return Task.FromResult(images[picked++ % images.Length]);
+        }
+
+        public override void Save(byte[] image, string fileName)
+        {
+            File.WriteAllBytes(Path.Combine(Global.AppPath.OutputFolder, fileName + ".jpg"), image);
+        }
+    }
+}
