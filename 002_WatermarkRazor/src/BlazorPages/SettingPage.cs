@@ -439,7 +439,7 @@ public class SettingPage : PStackPageBase
             {
                 StateHasChanged();
             }
-            else if (v.RelativeUri == "/signup")
+            else if (v.RelativeUri == "/signup/0")
             {
                 ClientInstance.ReLogin();
             }

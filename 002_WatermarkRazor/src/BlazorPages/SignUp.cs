@@ -36,9 +36,8 @@ public class SignUp : PStackPageBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PStackPageBarInit>(0);
-        // Only FuncType 2 gets the password-reset title; any other value, including unknown ones,
-        // shows the sign-up title.
-        builder.AddComponentParameter(1, "Title", FuncType == 2 ? "找回密码" : "注册");
+        // 0 注册, 1 找回密码, 2 修改密码.
+        builder.AddComponentParameter(1, "Title", FuncType == 1 ? "找回密码" : FuncType == 2 ? "修改密码" : "注册");
         builder.AddComponentParameter(2, "Dense", true);
         builder.AddComponentParameter(3, "Flat", true);
         builder.AddComponentParameter(4, "CenterTitle", true);

@@ -246,7 +246,7 @@ namespace Watermark.Razor.Components
                                 panel.OpenComponent<SliderInput<int>>(139);
                                 panel.AddComponentParameter(140, "Step", 1);
                                 panel.AddComponentParameter(141, "Name", "深度");
-                                panel.AddComponentParameter(142, "Suffix", "");
+                                panel.AddComponentParameter(142, "Unit", "");
                                 panel.AddComponentParameter(143, "Value", canvas.ImageProperties.ShadowRange);
                                 panel.AddComponentParameter(144, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.ShadowRange = v)));
                                 panel.CloseComponent();
@@ -263,7 +263,7 @@ namespace Watermark.Razor.Components
                                 panel.OpenComponent<SliderInput<int>>(151);
                                 panel.AddComponentParameter(152, "Step", 1);
                                 panel.AddComponentParameter(153, "Name", "度数");
-                                panel.AddComponentParameter(154, "Suffix", "");
+                                panel.AddComponentParameter(154, "Unit", "");
                                 panel.AddComponentParameter(155, "Value", canvas.ImageProperties.CornerRadius);
                                 panel.AddComponentParameter(156, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.CornerRadius = v)));
                                 panel.CloseComponent();
@@ -280,7 +280,7 @@ namespace Watermark.Razor.Components
                                 panel.OpenComponent<SliderInput<int>>(163);
                                 panel.AddComponentParameter(164, "Step", 1);
                                 panel.AddComponentParameter(165, "Name", "深度");
-                                panel.AddComponentParameter(166, "Suffix", "");
+                                panel.AddComponentParameter(166, "Unit", "");
                                 panel.AddComponentParameter(167, "Value", canvas.ImageProperties.GaussianDeep);
                                 panel.AddComponentParameter(168, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.GaussianDeep = v)));
                                 panel.CloseComponent();
@@ -301,7 +301,7 @@ namespace Watermark.Razor.Components
                             card.OpenComponent<SliderInput<int>>(176);
                             card.AddComponentParameter(177, "Step", 1);
                             card.AddComponentParameter(178, "Name", "自定义宽度");
-                            card.AddComponentParameter(179, "Suffix", "px");
+                            card.AddComponentParameter(179, "Unit", "px");
                             card.AddComponentParameter(180, "Value", canvas.CustomWidth);
                             card.AddComponentParameter(181, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.CustomWidth = v)));
                             card.CloseComponent();
@@ -309,7 +309,7 @@ namespace Watermark.Razor.Components
                             card.OpenComponent<SliderInput<int>>(182);
                             card.AddComponentParameter(183, "Step", 1);
                             card.AddComponentParameter(184, "Name", "自定义高度");
-                            card.AddComponentParameter(185, "Suffix", "px");
+                            card.AddComponentParameter(185, "Unit", "px");
                             card.AddComponentParameter(186, "Value", canvas.CustomHeight);
                             card.AddComponentParameter(187, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.CustomHeight = v)));
                             card.CloseComponent();
@@ -355,7 +355,7 @@ namespace Watermark.Razor.Components
                         frame.OpenComponent<SliderInput<int>>(212);
                         frame.AddComponentParameter(213, "Step", 1);
                         frame.AddComponentParameter(214, "Name", "内边距");
-                        frame.AddComponentParameter(215, "Suffix", "%");
+                        frame.AddComponentParameter(215, "Unit", "%");
                         frame.AddComponentParameter(216, "Value", canvas.FrameProperties.BorderPadding);
                         frame.AddComponentParameter(217, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.BorderPadding = v)));
                         frame.CloseComponent();
@@ -376,7 +376,7 @@ namespace Watermark.Razor.Components
                             panel.OpenComponent<SliderInput<int>>(228);
                             panel.AddComponentParameter(229, "Step", 1);
                             panel.AddComponentParameter(230, "Name", "深度");
-                            panel.AddComponentParameter(231, "Suffix", "");
+                            panel.AddComponentParameter(231, "Unit", "");
                             panel.AddComponentParameter(232, "Value", canvas.FrameProperties.ShadowRange);
                             panel.AddComponentParameter(233, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.ShadowRange = v)));
                             panel.CloseComponent();
@@ -393,7 +393,7 @@ namespace Watermark.Razor.Components
                             panel.OpenComponent<SliderInput<int>>(240);
                             panel.AddComponentParameter(241, "Step", 1);
                             panel.AddComponentParameter(242, "Name", "度数");
-                            panel.AddComponentParameter(243, "Suffix", "");
+                            panel.AddComponentParameter(243, "Unit", "");
                             panel.AddComponentParameter(244, "Value", canvas.FrameProperties.CornerRadius);
                             panel.AddComponentParameter(245, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.CornerRadius = v)));
                             panel.CloseComponent();
@@ -410,7 +410,7 @@ namespace Watermark.Razor.Components
                             panel.OpenComponent<SliderInput<int>>(252);
                             panel.AddComponentParameter(253, "Step", 1);
                             panel.AddComponentParameter(254, "Name", "深度");
-                            panel.AddComponentParameter(255, "Suffix", "");
+                            panel.AddComponentParameter(255, "Unit", "");
                             panel.AddComponentParameter(256, "Value", canvas.FrameProperties.GaussianDeep);
                             panel.AddComponentParameter(257, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.GaussianDeep = v)));
                             panel.CloseComponent();

@@ -31,7 +31,7 @@ public class DragImagePanel : ComponentBase
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "style", "display:flex;justify-content:flex-start;height:100%;overflow-y:auto;flex-wrap:wrap;");
         builder.AddAttribute(2, "id", "dropArea");
-        builder.AddAttribute(3, "ondragover", EventCallback.Factory.Create<DragEventArgs>(this, (DragEventArgs e) => { }));
+        builder.AddAttribute(3, "ondragover", EventCallback.Factory.Create<DragEventArgs>(this, HandleDragOver));
         builder.AddAttribute(4, "ondragleave", EventCallback.Factory.Create<DragEventArgs>(this, HandleDragLeave));
         builder.AddAttribute(5, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, HandleDrop));
         // A fresh loop variable is created on each pass, so each card's click lambda captures its

@@ -3,10 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SkiaSharp;
-using Watermark.Razor.Parts.Dialogs;
-using Watermark.Shared.Core;
 using Watermark.Shared.Models;
-using Watermark.Shared.Processor;
 namespace Watermark.Razor.Components;
 
 

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using Watermark.Razor.Fonts;
 using Watermark.Shared.Models;
 
 namespace Watermark.Razor.Components;

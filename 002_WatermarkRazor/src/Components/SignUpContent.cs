@@ -139,10 +139,17 @@ namespace Watermark.Razor.Components
                 __builder.CloseComponent();
                 __builder.CloseElement();
             }
-            __Blazor.Watermark.Razor.Components.SignUpContent.TypeInference.CreateMCheckbox_0(__builder, 74, 75, true, 76, ((StringBoolean)(true)), 77, agreePrivate, 78, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => agreePrivate = __value, agreePrivate)), 79, () => agreePrivate, 80, (RenderFragment)(__builder2 =>
+            __builder.OpenComponent<MCheckbox<bool>>(74);
+            __builder.AddComponentParameter(75, "Dense", true);
+            __builder.AddComponentParameter(76, "HideDetails", (StringBoolean)true);
+            __builder.AddComponentParameter(77, "Value", agreePrivate);
+            __builder.AddComponentParameter(78, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => agreePrivate = __value));
+            __builder.AddComponentParameter(79, "ValueExpression", (Expression<Func<bool>>)(() => agreePrivate));
+            __builder.AddComponentParameter(80, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddMarkupContent(81, "<span style=\"font-size:12px\">\n            请您阅读并同意我们的<a href=\"http://app-site.example/protocol\" style=\"color:dodgerblue\">《用户协议》</a>与\n            <a href=\"http://app-site.example/private\" style=\"color:dodgerblue\">《隐私协议》</a>。\n        </span>");
             }));
+            __builder.CloseComponent();
             __builder.AddMarkupContent(82, "\n");
             __builder.OpenComponent<MButton>(83);
             __builder.AddComponentParameter(84, "OnClick", RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, LoginOK)));

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using Watermark.Shared.Models;
-using Watermark.Shared.Models.Request;
 
 namespace Watermark.Razor.Components
 {
