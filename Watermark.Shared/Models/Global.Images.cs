@@ -50,8 +50,9 @@ namespace Watermark.Shared.Models
                 fonts[key] = DataUrl(300, 100, cv =>
                 {
                     using var font = new SKFont(tf, 40);
+                    font.Size = Math.Min(40, 40 * 280 / Math.Max(1, font.MeasureText(key)));
                     using var paint = new SKPaint { Color = SKColors.Black, IsAntialias = true };
-                    cv.DrawText("Aa 123 " + key, 10, 64, SKTextAlign.Left, font, paint);
+                    cv.DrawText(key, 150, 64, SKTextAlign.Center, font, paint);
                 });
             }
             return fonts;
