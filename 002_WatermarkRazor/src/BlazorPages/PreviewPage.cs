@@ -66,7 +66,7 @@ public partial class PreviewPage : PStackPageBase
         }
     }
 
-    private string cardStyle => @$"margin:8px 0px;background:{Colors.Grey.Lighten4}";
+    private string cardStyle => @$"margin:8px 0px;background:{Colors.Gray.Lighten4}";
 
     // 设置面板
     private bool showSetting = false;

@@ -58,7 +58,7 @@ public class SettingPage : PStackPageBase
         if (Global.CurrentUser != null && !string.IsNullOrEmpty(Global.CurrentUser.ID))
         {
             __builder.OpenComponent<MCard>(6);
-            __builder.AddComponentParameter(7, "Style", "padding:10px;margin:10px 16px 20px 16px;background:" + MudBlazor.Colors.Grey.Lighten4);
+            __builder.AddComponentParameter(7, "Style", "padding:10px;margin:10px 16px 20px 16px;background:" + MudBlazor.Colors.Gray.Lighten4);
             __builder.AddComponentParameter(8, "Flat", true);
             __builder.AddAttribute(9, "ChildContent", (RenderFragment)(__builder2 =>
             {
@@ -159,7 +159,7 @@ public class SettingPage : PStackPageBase
             __builder.AddComponentParameter(54, "Flat", true);
             __builder.AddAttribute(55, "ChildContent", (RenderFragment)(__builder2 =>
             {
-                __builder2.OpenComponent<MudBlazor.Row>(56);
+                __builder2.OpenComponent<MRow>(56);
                 __builder2.AddAttribute(57, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<MButton>(58);
@@ -195,7 +195,7 @@ public class SettingPage : PStackPageBase
             __builder2.AddComponentParameter(76, "Icon", ICONS.ArrowRight);
             __builder2.AddAttribute(77, "ChildContent", (RenderFragment)(__builder3 =>
             {
-                __builder3.OpenComponent<MudBlazor.Row>(78);
+                __builder3.OpenComponent<MRow>(78);
                 __builder3.AddComponentParameter(79, "style", "align-items: center");
                 __builder3.AddAttribute(80, "ChildContent", (RenderFragment)(__builder4 =>
                 {
@@ -407,7 +407,7 @@ public class SettingPage : PStackPageBase
     /// <summary>
     /// Shared style for the lower cards. The signed-in profile card uses a different top margin.
     /// </summary>
-    private string cardStyle => "margin:20px 16px;background:" + MudBlazor.Colors.Grey.Lighten4;
+    private string cardStyle => "margin:20px 16px;background:" + MudBlazor.Colors.Gray.Lighten4;
 
     [Inject]
     IClientInstance ClientInstance { get; set; }

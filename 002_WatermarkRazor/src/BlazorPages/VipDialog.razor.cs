@@ -4,7 +4,7 @@ using Common = Watermark.Razor.Common;
 
 public partial class VipDialog 
 {
-	string boxStyle = $"margin: 10px 16px;background:{Colors.Grey.Lighten4}";
+	string boxStyle = $"margin: 10px 16px;background:{Colors.Gray.Lighten4}";
 
 	[Microsoft.AspNetCore.Components.Inject]
 	IClientInstance ClientInstance { get; set; }

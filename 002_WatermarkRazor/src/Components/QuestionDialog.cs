@@ -24,7 +24,7 @@ public class QuestionDialog: ComponentBase
         // The style string joins a literal with the MudBlazor palette value for light grey, so the
         // result is the margin followed by that colour. Keep the semicolon after the margin, or
         // the background declaration merges into it and is dropped.
-        builder.AddComponentParameter(1, "Style", (("margin: 10px 16px;background:" + MudBlazor.Colors.Grey.Lighten4)));
+        builder.AddComponentParameter(1, "Style", (("margin: 10px 16px;background:" + MudBlazor.Colors.Gray.Lighten4)));
         // An elevation of zero renders the paper flat, relying on the grey background alone to set
         // the panel apart.
         builder.AddComponentParameter(2, "Elevation", (0));
