@@ -78,7 +78,7 @@ namespace WatermarkServer
                     var u = new UserRec
                     {
                         ID = Guid.NewGuid().ToString().ToUpper(), USER_NAME = r.USER_NAME, DISPLAY_NAME = r.DISPLAY_NAME ?? "",
-                        PasswordHash = Store.Hash(r.PASSWORD), Created = DateTime.Now
+                        PasswordHash = Store.Hash(r.PASSWORD)
                     };
                     db.Users.Add(u);
                     db.SignUps.Add(new SignUpRec { UserId = u.ID, Date = DateTime.Now });

@@ -15,7 +15,6 @@ namespace WatermarkServer
         public string IMG { get; set; } = "";
         public int COINS { get; set; }
         public DateTime? EXPIRE_DATE { get; set; }
-        public DateTime Created { get; set; }
     }
 
     public class MailCodeRec
