@@ -56,7 +56,7 @@ namespace Watermark.Andorid
                 if (release?.success != true || release.data == null) return false;
                 UpdateVersion = release.data.Version ?? "";
                 UpdateMessage = release.data.Message ?? "";
-                packageUrl = Global.ApiUrl + "app/package?name=" + Uri.EscapeDataString(appName);
+                packageUrl = release.data.Url;
                 return Version.TryParse(UpdateVersion, out var latest) && Version.TryParse(GetVersion(), out var current) && latest > current;
             }
             catch (Exception)
@@ -175,6 +175,7 @@ namespace Watermark.Andorid
         {
             public string Version { get; set; }
             public string Message { get; set; }
+            public string Url { get; set; }
         }
     }
 }

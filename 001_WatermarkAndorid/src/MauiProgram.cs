@@ -1,5 +1,4 @@
 using MudBlazor.Services;
-using Watermark.Shared.Enums;
 using Watermark.Shared.Models;
 
 namespace Watermark.Andorid
@@ -8,7 +7,7 @@ namespace Watermark.Andorid
     {
         public static MauiApp CreateMauiApp()
         {
-            Global.DeviceType = DeviceType.Android;
+            Global.DeviceType = Watermark.Shared.Enums.DeviceType.Android;
             Global.AppPath.Root = FileSystem.AppDataDirectory;
 
             var builder = MauiApp.CreateBuilder();
