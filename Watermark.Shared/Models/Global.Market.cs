@@ -35,6 +35,8 @@ namespace Watermark.Shared.Models
                     // 没有 config.json 或无法读取的目录不算模板
                 }
             }
+            // 首页此时可能已显示，通过回调刷新
+            Callback?.Invoke();
         }
     }
 }
