@@ -87,9 +87,9 @@ namespace Watermark.Tests
             var results = new List<object>();
             var cut = Render<UploadTemplateDialog>(p => p.Add(x => x.Id, "T1").Add(x => x.Name, "旧名").Add(x => x.OnClose, o => results.Add(o)));
 
-            cut.Find(".upload-coin").Change("5");
-            cut.Find(".upload-desc").Change("描述");
-            cut.Find(".upload-tags").Change("风景,人像");
+            cut.Find(".upload-coin input").Input("5");
+            cut.Find(".upload-desc input").Input("描述");
+            cut.Find(".upload-tags input").Input("风景,人像");
             cut.Find(".upload-ok").Click();
             cut.Find(".upload-cancel").Click();
 
