@@ -615,9 +615,10 @@ public class MyTemplates : ComponentBase, IDisposable
     }
     private async Task UploadClosed(dynamic data)
     {
-        // A null result means the user cancelled the upload dialog, so nothing is uploaded.
+        // A null result means the user cancelled the upload dialog: it closes and nothing is uploaded.
         if (data == null)
         {
+            showUpload.Show = false;
             return;
         }
         loading = true;
