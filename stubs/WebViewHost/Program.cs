@@ -3,7 +3,6 @@
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.FileProviders;
-using Watermark.Shared.Enums;
 using Watermark.Shared.Models;
 using WebViewHost;
 
@@ -14,7 +13,7 @@ if (string.IsNullOrEmpty(builder.Configuration["urls"]))
 builder.WebHost.UseStaticWebAssets();
 
 // as on the phone (MauiProgram.CreateMauiApp); the folders stay under WATERMARK_HOME
-Global.DeviceType = DeviceType.Android;
+Global.DeviceType = Watermark.Shared.Enums.DeviceType.Android;
 builder.Services.AddRazorComponents().AddInteractiveServerComponents(o => o.DetailedErrors = true);
 Watermark.Andorid.MauiProgram.AddWatermarkServices(builder.Services);
 builder.Services.RemoveAll<IClientInstance>();
