@@ -119,6 +119,9 @@ namespace Watermark.Razor.Components.Layout
             builder.AddMarkupContent(4, "\n");
             builder.OpenComponent<MudSnackbarProvider>(5);
             builder.CloseComponent();
+            // MudSelect (SavePanel) needs a popover provider in the layout
+            builder.OpenComponent<MudPopoverProvider>(26);
+            builder.CloseComponent();
             builder.AddMarkupContent(6, "\n");
 
             builder.OpenElement(7, "div");

@@ -1,0 +1,127 @@
+using Bunit;
+using Masa.Blazor.Presets;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
+using Watermark.Andorid;
+using Watermark.Razor.BlazorPages;
+using Watermark.Shared.Models;
+
+namespace Watermark.Tests
+{
+    [Collection("Global")]
+    public class PageTests : BunitContext, IAsyncLifetime
+    {
+        // 手机的替身：记下 Save 收到的图片
+        class Device(APIHelper api, WMDesignFunc designFunc) : ClientInstance(api, designFunc)
+        {
+            public List<(byte[] Image, string Name)> Saved { get; } = new();
+            public override void Haptic() { }
+            public override void SetColor(string hex) { }
+            public override void Save(byte[] image, string fileName) => Saved.Add((image, fileName));
+        }
+
+        public PageTests()
+        {
+            Global.AppPath.Root = Path.Combine(Path.GetTempPath(), "wm-pages-" + Guid.NewGuid().ToString("N"));
+            Services.AddWatermarkServices();
+            Services.AddScoped<IClientInstance, Device>();
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            JSInterop.Setup<string>("byteToUrl", _ => true).SetResult("blob:preview");
+        }
+
+        // MudBlazor 的服务只能异步释放
+        Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+        Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
+
+        static byte[] Jpeg()
+        {
+            using var bitmap = new SKBitmap(120, 80);
+            bitmap.Erase(SKColors.SteelBlue);
+            return bitmap.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+        }
+
+        // 一个带底边和文字的单图模板，写入模板目录
+        static string SaveTemplate()
+        {
+            var canvas = new WMCanvas { Name = "测试模板", BackgroundColor = "#FFFFFF" };
+            canvas.BorderThickness.Bottom = 10;
+            var box = new WMContainer { Name = "底部", ContainerAlignment = Shared.Enums.ContainerAlignment.Bottom, HeightPercent = 10 };
+            box.Controls.Add(new WMText { Name = "参数", Percent = 100, FontSize = 20, FontColor = "#000000", Exifs = [new WMExif { Value = "Model" }] });
+            canvas.Children.Add(box);
+            var folder = Global.AppPath.TemplatesFolder + canvas.ID;
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "config.json"), Global.CanvasSerialize(canvas));
+            GlobalCache.DownloadedTemplates = [new WMZipedTemplate { WatermarkId = canvas.ID, Name = canvas.Name, WMCanvas = canvas }];
+            return canvas.ID;
+        }
+
+        [Fact]
+        public void HomeHandsTemplateAndPhotosToPreview()
+        {
+            var id = SaveTemplate();
+            var cut = Render<PPageStack>(p => p.AddChildContent<HomePage>());
+            cut.FindComponent<InputFile>().UploadFiles(
+                InputFileContent.CreateFromBinary(Jpeg(), "a.jpg"),
+                InputFileContent.CreateFromBinary(Jpeg(), "b.jpg"));
+            cut.WaitForAssertion(() => Assert.Contains("已导入 2 张", cut.Markup));
+
+            cut.FindAll("button").First(b => b.TextContent.Trim() == "使用").Click();
+
+            cut.WaitForAssertion(() =>
+            {
+                var page = cut.FindComponent<PreviewPage>().Instance;
+                Assert.Equal(id, page.templateId);
+                var temp = Path.Combine(Global.AppPath.ThumbnailFolder, "temp");
+                Assert.Equal([Path.Combine(temp, "a.jpg"), Path.Combine(temp, "b.jpg")], page.Images.Select(x => x.Path));
+            });
+        }
+
+        [Fact]
+        public void PreviewShowsPhotoAndExportSavesOneJpegPerPhoto()
+        {
+            var id = SaveTemplate();
+            var dir = Directory.CreateTempSubdirectory("wm-photos").FullName;
+            var names = new[] { "a", "b" }.Select(n => Path.Combine(dir, n + ".jpg")).ToList();
+            names.ForEach(n => File.WriteAllBytes(n, Jpeg()));
+
+            // 经路由进入，页面在 MainLayout 里
+            Services.GetRequiredService<NavigationManager>().NavigateTo($"/preview/{Uri.EscapeDataString(string.Join(";", names))}/{id}");
+            var cut = Render<Watermark.Razor.Main>();
+            // 加载完成：预览图和默认选中的容器都已显示
+            cut.WaitForAssertion(() =>
+            {
+                Assert.Contains(cut.FindAll("img"), i => i.GetAttribute("src") == "blob:preview");
+                Assert.Contains("底部设置", cut.Markup);
+            });
+
+            cut.Find(".p-page-stack-bar button").Click();
+            cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click());
+
+            var device = (Device)Services.GetRequiredService<IClientInstance>();
+            cut.WaitForAssertion(() => Assert.Equal(["a", "b"], device.Saved.Select(s => s.Name)));
+            Assert.All(device.Saved, s => Assert.Equal([0xFF, 0xD8], s.Image[..2]));
+        }
+
+        [Fact]
+        public async Task AppSettingSwitchKeepsDarkModeAndAccountEntriesNeedSignIn()
+        {
+            await GlobalConfig.InitConfig();
+            Global.CurrentUser = new WMLoginChildModel();
+            var cut = Render<AppSettingPage>();
+            Assert.DoesNotContain("注销账号", cut.Markup);
+
+            cut.Find("input[role=switch]").Change(true);
+            Assert.True(GlobalConfig.DARK_MODE);
+            await GlobalConfig.InitConfig();
+            Assert.True(GlobalConfig.DARK_MODE);
+
+            Global.CurrentUser = new WMLoginChildModel { ID = "u1" };
+            cut.Render();
+            Assert.Contains("修改密码", cut.Markup);
+            Assert.Contains("注销账号", cut.Markup);
+            Global.CurrentUser = new WMLoginChildModel();
+        }
+    }
+}
