@@ -5,8 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
-dotnet build stubs/WatermarkServer/WatermarkServer.csproj
-dotnet build stubs/WebViewHost/WebViewHost.csproj
+dotnet build -nologo -v q stubs/WatermarkServer/WatermarkServer.csproj
+dotnet build -nologo -v q stubs/WebViewHost/WebViewHost.csproj
 
 pids=()
 stop() {

@@ -11,6 +11,7 @@ if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5100");
 // _content/MudBlazor, _content/Masa.Blazor and _framework also when not run as Development
 builder.WebHost.UseStaticWebAssets();
+builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 
 // as on the phone (MauiProgram.CreateMauiApp); the folders stay under WATERMARK_HOME
 Global.DeviceType = Watermark.Shared.Enums.DeviceType.Android;
