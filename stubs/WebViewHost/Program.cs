@@ -31,4 +31,6 @@ app.MapStaticAssets();
 app.MapRazorComponents<App>()
     .AddInteractiveServerRenderMode()
     .AddAdditionalAssemblies(typeof(Watermark.Razor.Main).Assembly);
+// as the phone's start does: the stored account signs in again once
+_ = app.Services.CreateScope().ServiceProvider.GetRequiredService<IClientInstance>().ReLogin();
 app.Run();
