@@ -3,7 +3,7 @@ using Bunit;
 using Masa.Blazor;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
+using Watermark.Andorid;
 using Watermark.Razor.BlazorPages;
 using Watermark.Razor.Components;
 using Watermark.Shared.Enums;
@@ -11,6 +11,7 @@ using Watermark.Shared.Models;
 
 namespace Watermark.Tests
 {
+    [Collection("Global")]
     public class RazorComponentTests : BunitContext, IAsyncLifetime
     {
         // MudBlazor's services dispose only asynchronously
@@ -24,15 +25,9 @@ namespace Watermark.Tests
                 method.Name == "GetVersion" ? "1.0.0" : method.ReturnType == typeof(Task<bool>) ? Task.FromResult(false) : method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
         }
 
-        // as Watermark.Andorid.MauiProgram.AddWatermarkServices registers them (that project's MAUI usings clash here)
         public RazorComponentTests()
         {
-            Services.AddMasaBlazor();
-            Services.AddMudServices();
-            Services.AddScoped<APIHelper>();
-            Services.AddScoped<LoadingService>();
-            Services.AddScoped<IWMWatermarkHelper, WatermarkHelper>();
-            Services.AddScoped<WMDesignFunc>();
+            Services.AddWatermarkServices();
             Services.AddScoped(_ => DispatchProxy.Create<IClientInstance, TestClient>());
             JSInterop.Mode = JSRuntimeMode.Loose;
         }
