@@ -218,5 +218,7 @@ public class DailyLogRecord:PStackPageBase
                 Series2.Add(chart);
             }
         }
+        // A month change calls this without awaiting it: show the new data once it is here.
+        StateHasChanged();
     }
 }
