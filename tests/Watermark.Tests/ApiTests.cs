@@ -1,3 +1,4 @@
+using Bunit;
 using Microsoft.AspNetCore.Builder;
 using Watermark.Shared.Models;
 
@@ -122,6 +123,22 @@ namespace Watermark.Tests
             Assert.False((await api.UploadWatermark("missing", "", 0, "", "")).success);
             await Global.InitTemplateMarket(api);
             Assert.Empty(GlobalCache.DownloadedTemplates);
+        }
+
+        // 数据页：换月份后图表显示新选的月份
+        [Fact]
+        public async Task DashboardMonthSwitchShowsThatMonth()
+        {
+            await using var ctx = new BunitContext();
+            Watermark.Andorid.MauiProgram.AddWatermarkServices(ctx.Services);
+            ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+            var cut = ctx.Render<Watermark.Razor.BlazorPages.DailyLogRecord>();
+            string[] Legend() => cut.FindAll(".mud-chart-legend-item").Select(e => e.TextContent.Trim()).ToArray();
+            cut.WaitForAssertion(() => Assert.Contains(DateTime.Today.Month + "月", Legend()));
+
+            var other = DateTime.Today.Month % 12 + 1;
+            cut.Find("select").Change(other.ToString());
+            cut.WaitForAssertion(() => Assert.Equal([other + "月"], Legend()));
         }
     }
 }
