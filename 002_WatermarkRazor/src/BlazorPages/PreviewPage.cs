@@ -562,6 +562,7 @@ public partial class PreviewPage : PStackPageBase
             Global.WriteThumbnailImage(SKBitmap.Decode(fullPath), toPath);
             Global.ImageFile2Base64(dic, toPath, "default");
             ImagesBase64["default"] = await JSRuntime.InvokeAsync<string>("byteToUrl", dic.First().Value);
+            StateHasChanged();
         }
     }
     #endregion
