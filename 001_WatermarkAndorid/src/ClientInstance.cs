@@ -132,6 +132,15 @@ namespace Watermark.Andorid
         }
 
         /// <summary>
+        /// 选字体文件：不限类型，导入时按扩展名筛
+        /// </summary>
+        public virtual async Task<string> PickFontAsync()
+        {
+            var result = await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = "选择字体" });
+            return result?.FullPath;
+        }
+
+        /// <summary>
         /// 保存到相册（仅 Android）
         /// </summary>
         public virtual void Save(byte[] image, string fileName)
@@ -163,7 +172,7 @@ namespace Watermark.Andorid
             };
             designFunc.ImportFontEvt2 = async id =>
             {
-                var file = await PickAsync();
+                var file = await PickFontAsync();
                 if (string.IsNullOrEmpty(file) || !fontExtensions.Contains(Path.GetExtension(file).ToLowerInvariant())) return;
                 File.Copy(file, Global.AppPath.FontsFolder + Path.GetFileName(file), true);
             };

@@ -1,6 +1,7 @@
 // Stand-in for the phone: replaces only ClientInstance's members that touch the device.
 // Haptics and the status bar do nothing; the file picker hands out the images of the folder
-// WATERMARK_PICK one per call in name order; saving writes into Global.AppPath.OutputFolder.
+// WATERMARK_PICK one per call in name order (the font picker its first font file); saving writes
+// into Global.AppPath.OutputFolder.
 using Watermark.Andorid;
 using Watermark.Shared.Models;
 
@@ -9,6 +10,7 @@ namespace WebViewHost
     public class DeviceClient : ClientInstance
     {
         static readonly string[] imageExtensions = [".jpg", ".jpeg", ".png"];
+        static readonly string[] fontExtensions = [".ttf", ".otf", ".ttc"];
 
         int picked;
 
@@ -47,6 +49,16 @@ namespace WebViewHost
                 .Order(StringComparer.Ordinal).ToArray();
             if (images.Length == 0) return Task.FromResult<string>(null);
             return Task.FromResult(images[picked++ % images.Length]);
+        }
+
+        /// <summary>字体选择器：WATERMARK_PICK 中按名称排序的第一个字体文件</summary>
+        public override Task<string> PickFontAsync()
+        {
+            var folder = Environment.GetEnvironmentVariable("WATERMARK_PICK");
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return Task.FromResult<string>(null);
+            return Task.FromResult(Directory.GetFiles(folder)
+                .Where(f => fontExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .Order(StringComparer.Ordinal).FirstOrDefault());
         }
 
         public override void Save(byte[] image, string fileName)
