@@ -609,6 +609,8 @@ namespace Watermark.Razor.Components
             // the callback happens when the first await yields, before the thumbnail exists. This
             // explicit call shows the new preview.
             StateHasChanged();
+            // default.jpg 换了但模型属性没变：通知设计器刷新预览图
+            PropertyChanged?.Invoke(canvas, new System.ComponentModel.PropertyChangedEventArgs(nameof(canvas.ImageProperties)));
 
         }
 
