@@ -9,7 +9,7 @@ namespace Watermark.Andorid
     public class ClientInstance : IClientInstance
     {
         static readonly HttpClient http = new();
-        static readonly string[] fontExtensions = [".ttf", ".otf", ".ttc"];
+        protected static readonly string[] fontExtensions = [".ttf", ".otf", ".ttc"];
 
         readonly APIHelper api;
         readonly WMDesignFunc designFunc;

@@ -10,7 +10,6 @@ namespace WebViewHost
     public class DeviceClient : ClientInstance
     {
         static readonly string[] imageExtensions = [".jpg", ".jpeg", ".png"];
-        static readonly string[] fontExtensions = [".ttf", ".otf", ".ttc"];
 
         int picked;
 
@@ -42,23 +41,24 @@ namespace WebViewHost
 
         public override Task<string> PickAsync()
         {
-            var folder = Environment.GetEnvironmentVariable("WATERMARK_PICK");
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return Task.FromResult<string>(null);
-            var images = Directory.GetFiles(folder)
-                .Where(f => imageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                .Order(StringComparer.Ordinal).ToArray();
-            if (images.Length == 0) return Task.FromResult<string>(null);
-            return Task.FromResult(images[picked++ % images.Length]);
+            var images = Pickable(imageExtensions);
+            return Task.FromResult(images.Length == 0 ? null : images[picked++ % images.Length]);
         }
 
         /// <summary>字体选择器：WATERMARK_PICK 中按名称排序的第一个字体文件</summary>
         public override Task<string> PickFontAsync()
         {
+            return Task.FromResult(Pickable(fontExtensions).FirstOrDefault());
+        }
+
+        /// <summary>WATERMARK_PICK 中这些扩展名的文件，按名称排序</summary>
+        static string[] Pickable(string[] extensions)
+        {
             var folder = Environment.GetEnvironmentVariable("WATERMARK_PICK");
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return Task.FromResult<string>(null);
-            return Task.FromResult(Directory.GetFiles(folder)
-                .Where(f => fontExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                .Order(StringComparer.Ordinal).FirstOrDefault());
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return [];
+            return Directory.GetFiles(folder)
+                .Where(f => extensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .Order(StringComparer.Ordinal).ToArray();
         }
 
         public override void Save(byte[] image, string fileName)
