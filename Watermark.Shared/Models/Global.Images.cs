@@ -28,10 +28,8 @@ namespace Watermark.Shared.Models
         /// </summary>
         public static void WriteThumbnailImage(string srcPath, string destPath)
         {
-            using var codec = SKCodec.Create(srcPath) ?? throw new NotSupportedException("不支持的图片格式：" + Path.GetFileName(srcPath));
-            using var bitmap = SKBitmap.Decode(codec);
-            using var oriented = WatermarkHelper.AutoOrient(codec, bitmap);
-            WriteThumbnailImage(oriented, destPath);
+            using var bitmap = WatermarkHelper.Load(srcPath) ?? throw new NotSupportedException("不支持的图片格式：" + Path.GetFileName(srcPath));
+            WriteThumbnailImage(bitmap, destPath);
         }
 
         public static Task WriteThumbnailImageAsync(string srcPath, string destPath) => Task.Run(() => WriteThumbnailImage(srcPath, destPath));

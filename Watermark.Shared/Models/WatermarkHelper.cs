@@ -172,7 +172,7 @@ namespace Watermark.Shared.Models
         /// <summary>
         /// 读取图片并按 EXIF 方向摆正；文件缺失或无法解码时返回 null。maxSide > 0 时解码为较小尺寸（预览）。
         /// </summary>
-        static SKBitmap Load(string path, int maxSide = 0)
+        internal static SKBitmap Load(string path, int maxSide = 0)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return null;
             try
