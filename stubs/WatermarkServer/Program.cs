@@ -29,11 +29,7 @@ namespace WatermarkServer
         // No data member on failure: the app reads it into value types too.
         static object Fail(string content) => new { success = false, message = new { content } };
 
-        static object UserData(UserRec u) => new
-        {
-            u.ID, u.USER_NAME, u.DISPLAY_NAME, u.IMG, u.COINS, u.EXPIRE_DATE,
-            IsVIP = u.EXPIRE_DATE > DateTime.Now
-        };
+        static object UserData(UserRec u) => new { u.ID, u.USER_NAME, u.DISPLAY_NAME, u.IMG, u.COINS, u.EXPIRE_DATE };
 
         public static WebApplication Create(string[] args, string dataDir = null)
         {
