@@ -195,29 +195,21 @@ namespace WatermarkServer
                 // data=false: the template is stored but its preview could not be made.
                 return Ok(await RenderPreview(db, id, ms.ToArray()));
             });
-            app.MapPost("templates/visible", (PairReq r) =>
+            // The owner shows or hides a template; the admin's take-off does the same without the owner check.
+            object ToggleVisible(PairReq r, bool ownerOnly)
             {
                 lock (db)
                 {
                     var t = db.Templates.FirstOrDefault(x => x.WatermarkId == r.WatermarkId);
                     if (t == null) return Fail("模板不存在");
-                    if (t.UserId != r.UserId) return Fail("不是模板的所有者");
+                    if (ownerOnly && t.UserId != r.UserId) return Fail("不是模板的所有者");
                     t.Visible = !t.Visible;
                     db.Save();
                     return Ok(true);
                 }
-            });
-            app.MapPost("templates/takeoff", (PairReq r) =>
-            {
-                lock (db)
-                {
-                    var t = db.Templates.FirstOrDefault(x => x.WatermarkId == r.WatermarkId);
-                    if (t == null) return Fail("模板不存在");
-                    t.Visible = !t.Visible;
-                    db.Save();
-                    return Ok(true);
-                }
-            });
+            }
+            app.MapPost("templates/visible", (PairReq r) => ToggleVisible(r, true));
+            app.MapPost("templates/takeoff", (PairReq r) => ToggleVisible(r, false));
             app.MapGet("preview/{id}", (string id) =>
             {
                 var f = db.P("previews", id + ".jpg");
