@@ -15,10 +15,6 @@ namespace Watermark.Shared.Models
         static readonly HttpClient http = new() { Timeout = TimeSpan.FromSeconds(30) };
         static readonly JsonSerializerOptions json = new() { PropertyNameCaseInsensitive = true };
 
-        public APIHelper()
-        {
-        }
-
         public class GetUserSignUpInfoM
         {
             public DateTime Date { get; set; }
