@@ -296,7 +296,7 @@ namespace Watermark.Shared.Models
                 try
                 {
                     if (ctrl is WMText text) DrawText(cv, canvas, text, inner, c, folder, u);
-                    else if (ctrl is WMLogo logo) DrawLogo(cv, canvas, logo, inner, c);
+                    else if (ctrl is WMLogo logo) DrawLogo(cv, canvas, logo, inner, c, folder);
                     else if (ctrl is WMLine line) DrawLine(cv, line, inner, u);
                     else if (ctrl is WMContainer nested)
                     {
@@ -351,7 +351,7 @@ namespace Watermark.Shared.Models
             cv.DrawText(s, box.Left + pad, box.Top + pad - fm.Ascent, SKTextAlign.Left, font, paint);
         }
 
-        static void DrawLogo(SKCanvas cv, WMCanvas canvas, WMLogo logo, SKRect area, WMContainer c)
+        static void DrawLogo(SKCanvas cv, WMCanvas canvas, WMLogo logo, SKRect area, WMContainer c, string folder)
         {
             string logoes = Global.AppPath.LogoesFolder;
             string path = null;
@@ -362,8 +362,7 @@ namespace Watermark.Shared.Models
             }
             if (path == null && !string.IsNullOrEmpty(logo.Path))
             {
-                string inTemplate = Global.AppPath.TemplatesFolder + canvas.ID + Path.DirectorySeparatorChar + logo.Path;
-                path = File.Exists(inTemplate) ? inTemplate : Path.Combine(logoes, logo.Path);
+                path = File.Exists(folder + logo.Path) ? folder + logo.Path : Path.Combine(logoes, logo.Path);
             }
             using var bmp = Load(path);
             if (bmp == null) return;
