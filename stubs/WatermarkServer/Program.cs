@@ -193,7 +193,7 @@ namespace WatermarkServer
                     db.Save();
                 }
                 // data=false: the template is stored but its preview could not be made.
-                return Ok(await RenderPreview(db, id, ms.ToArray()));
+                return Ok(await RenderPreview(db, id, ms.ToArray(), canvas));
             });
             // The owner shows or hides a template; the admin's take-off does the same without the owner check.
             object ToggleVisible(PairReq r, bool ownerOnly)
@@ -328,7 +328,7 @@ namespace WatermarkServer
 
         // The market preview (Global.GetSrc) is rendered with the app's own renderer and the sample EXIF data;
         // the renderer reads the template's files from Global.AppPath.TemplatesFolder/<id>/.
-        static async Task<bool> RenderPreview(Store db, string id, byte[] zip)
+        static async Task<bool> RenderPreview(Store db, string id, byte[] zip, WMCanvas canvas)
         {
             try
             {
@@ -337,7 +337,6 @@ namespace WatermarkServer
                 {
                     archive.ExtractToDirectory(folder, true);
                 }
-                var canvas = ReadCanvas(zip);
                 canvas.ID = id;
                 canvas.Path = null;
                 canvas.Exif[id] = ExifHelper.DefaultMeta;
