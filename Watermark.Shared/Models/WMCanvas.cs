@@ -40,6 +40,17 @@ namespace Watermark.Shared.Models
         double Percent { get; set; }
     }
 
+    /// <summary>
+    /// 组件的公共属性
+    /// </summary>
+    public abstract class WMControl : WMNotify, IWMControl
+    {
+        public string ID { get; set => Set(ref field, value); } = NewID();
+        public string Name { get; set => Set(ref field, value); }
+        public double Percent { get; set => Set(ref field, value); }
+        public WMThickness Margin { get; set => Set(ref field, value ?? new()); } = new();
+    }
+
     public class WMThickness : WMNotify
     {
         public double Top { get; set => Set(ref field, value); }
@@ -127,10 +138,8 @@ namespace Watermark.Shared.Models
     /// <summary>
     /// 容器
     /// </summary>
-    public class WMContainer : WMNotify, IWMControl
+    public class WMContainer : WMControl
     {
-        public string ID { get; set => Set(ref field, value); } = NewID();
-        public string Name { get; set => Set(ref field, value); }
         public bool Enabled { get; set => Set(ref field, value); } = true;
         /// <summary>容器图片：模板目录内的文件名，或照片全路径</summary>
         public string Path { get; set => Set(ref field, value); }
@@ -144,8 +153,6 @@ namespace Watermark.Shared.Models
         public double HeightPercent { get; set => Set(ref field, value); }
         /// <summary>宽，0 为自动计算</summary>
         public double WidthPercent { get; set => Set(ref field, value); }
-        public double Percent { get; set => Set(ref field, value); }
-        public WMThickness Margin { get; set => Set(ref field, value ?? new()); } = new();
         public WMContainerProperties ContainerProperties { get; set => Set(ref field, value ?? new()); } = new();
         public List<IWMControl> Controls { get; set => field = value ?? new(); } = new();
     }
@@ -153,12 +160,8 @@ namespace Watermark.Shared.Models
     /// <summary>
     /// 文字
     /// </summary>
-    public class WMText : WMNotify, IWMControl
+    public class WMText : WMControl
     {
-        public string ID { get; set => Set(ref field, value); } = NewID();
-        public string Name { get; set => Set(ref field, value); }
-        public double Percent { get; set => Set(ref field, value); }
-        public WMThickness Margin { get; set => Set(ref field, value ?? new()); } = new();
         public string FontFamily { get; set => Set(ref field, value); }
         public double FontSize { get; set => Set(ref field, value); }
         public string FontColor { get; set => Set(ref field, value); }
@@ -188,12 +191,8 @@ namespace Watermark.Shared.Models
     /// <summary>
     /// Logo
     /// </summary>
-    public class WMLogo : WMNotify, IWMControl
+    public class WMLogo : WMControl
     {
-        public string ID { get; set => Set(ref field, value); } = NewID();
-        public string Name { get; set => Set(ref field, value); }
-        public double Percent { get; set => Set(ref field, value); }
-        public WMThickness Margin { get; set => Set(ref field, value ?? new()); } = new();
         /// <summary>Logo 文件名（模板目录或 Logo 库）</summary>
         public string Path { get; set => Set(ref field, value); }
         /// <summary>白底转透明像素</summary>
@@ -205,12 +204,8 @@ namespace Watermark.Shared.Models
     /// <summary>
     /// 分割线
     /// </summary>
-    public class WMLine : WMNotify, IWMControl
+    public class WMLine : WMControl
     {
-        public string ID { get; set => Set(ref field, value); } = NewID();
-        public string Name { get; set => Set(ref field, value); }
-        public double Percent { get; set => Set(ref field, value); }
-        public WMThickness Margin { get; set => Set(ref field, value ?? new()); } = new();
         public string Color { get; set => Set(ref field, value); }
         public Orientation Orientation { get; set => Set(ref field, value); }
         /// <summary>粗细，px</summary>
