@@ -1,5 +1,6 @@
 using Bunit;
 using Microsoft.AspNetCore.Builder;
+using Watermark.Andorid;
 using Watermark.Shared.Models;
 
 namespace Watermark.Tests
@@ -106,6 +107,24 @@ namespace Watermark.Tests
             await Global.InitTemplateMarket(api);
             Assert.Equal(2, GlobalCache.DownloadedTemplates.Count);
             Assert.Contains(GlobalCache.DownloadedTemplates, t => t.WatermarkId == SeedSingle && t.WMCanvas.Version == 1);
+        }
+
+        [Fact]
+        public async Task MarketDownloadIsListedOnTheHomeTab()
+        {
+            var user = await SignUp("market@example.com");
+            Global.CurrentUser = new WMLoginChildModel { ID = user.ID };
+            GlobalCache.DownloadedTemplates = [];
+            await using var ctx = new BunitContext();
+            ctx.Services.AddWatermarkServices();
+            ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+            var cut = ctx.Render<Razor.Components.TemplatesMarket>();
+
+            cut.WaitForAssertion(() => cut.FindAll(".fullscreen-icon").First(c => c.TextContent.Contains("经典底边"))
+                .QuerySelectorAll("button").First(b => b.QuerySelector(".mdi-download") != null).Click());
+            // the download renders nothing in the market: wait for the list itself
+            for (int i = 0; i < 100 && GlobalCache.DownloadedTemplates.Count == 0; i++) await Task.Delay(100);
+            Assert.Equal(SeedSingle, Assert.Single(GlobalCache.DownloadedTemplates).WatermarkId);
         }
 
         [Fact]

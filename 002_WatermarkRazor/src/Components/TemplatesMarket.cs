@@ -552,6 +552,8 @@ namespace Watermark.Razor.Components
             {
                 type = AlertTypes.Success;
                 msg = "下载成功";
+                // 重新读取本地模板，首页随之列出刚下载的模板（与关闭模板管理时相同）
+                await Global.InitTemplateMarket(api);
                 if (Global.CurrentUser != null && !string.IsNullOrEmpty(Global.CurrentUser.ID))
                 {
                     // The like is recorded only after a successful download by a logged-in user,
