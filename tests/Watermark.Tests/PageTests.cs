@@ -105,20 +105,22 @@ namespace Watermark.Tests
         }
 
         [Fact]
-        public async Task AppSettingSwitchKeepsDarkModeAndAccountEntriesNeedSignIn()
+        public async Task AppSettingSwitchTurnsThemeDarkAndKeepsItAndAccountEntriesNeedSignIn()
         {
-            await GlobalConfig.InitConfig();
+            SaveTemplate(); // a local template: the layout's start asks no server
             Global.CurrentUser = new WMLoginChildModel();
-            var cut = Render<AppSettingPage>();
+            Services.GetRequiredService<NavigationManager>().NavigateTo("/appsetting");
+            var cut = Render<Watermark.Razor.Main>();
+            cut.WaitForAssertion(() => Assert.Contains("深色模式", cut.Markup));
             Assert.DoesNotContain("注销账号", cut.Markup);
 
             cut.Find("input[role=switch]").Change(true);
-            Assert.True(GlobalConfig.DARK_MODE);
+            Assert.True(cut.FindComponent<MudBlazor.MudThemeProvider>().Instance.IsDarkMode);
             await GlobalConfig.InitConfig();
             Assert.True(GlobalConfig.DARK_MODE);
 
             Global.CurrentUser = new WMLoginChildModel { ID = "u1" };
-            cut.Render();
+            cut.FindComponent<AppSettingPage>().Render();
             Assert.Contains("修改密码", cut.Markup);
             Assert.Contains("注销账号", cut.Markup);
             Global.CurrentUser = new WMLoginChildModel();

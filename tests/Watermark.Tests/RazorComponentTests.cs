@@ -121,7 +121,7 @@ namespace Watermark.Tests
         }
 
         [Fact]
-        public void SettingPage_shows_sign_in_or_the_profile()
+        public async Task SettingPage_shows_sign_in_or_the_profile_and_switching_forgets_the_account()
         {
             var user = Global.CurrentUser;
             try
@@ -136,6 +136,13 @@ namespace Watermark.Tests
                 Assert.Contains("小王", cut.Markup);
                 Assert.Contains("wang@example.com", cut.Markup);
                 Assert.DoesNotContain("登录", cut.Markup);
+
+                // 切换账号 also forgets the stored account, so ReLogin can't sign it in again
+                Global.AppPath.Root = Path.Combine(Path.GetTempPath(), "wm-switch-" + Guid.NewGuid().ToString("N"));
+                await Global.WriteAccount2LocalAsync("wang@example.com", "md5");
+                cut.FindAll(".setting-row").First(r => r.TextContent.Contains("切换账号")).Click();
+                cut.WaitForAssertion(() => Assert.Contains("登录", cut.Markup));
+                Assert.Null((await Global.ReadAccountFromLocalAsync()).UserName);
             }
             finally
             {

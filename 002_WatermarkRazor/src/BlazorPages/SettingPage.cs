@@ -285,13 +285,15 @@ public class SettingPage : PStackPageBase
         __builder.AddAttribute(123, "ChildContent", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<Parts.SettingPanel>(124);
-            __builder2.AddComponentParameter(125, "OnClick", EventCallback.Factory.Create(this, () =>
+            __builder2.AddComponentParameter(125, "OnClick", EventCallback.Factory.Create(this, async () =>
             {
 
                 // Swaps in a fresh user model rather than null. The profile card checks for an
                 // empty ID, so it falls back to the sign-in buttons while the later
                 // null-conditional checks still hold.
                 Global.CurrentUser = new WMLoginChildModel();
+                // 清掉保存的账号，ReLogin 不再把它登录回来
+                await Global.WriteAccount2LocalAsync(null, null);
             }));
             __builder2.AddComponentParameter(126, "Text", "切换账号");
             __builder2.AddComponentParameter(127, "Icon", ICONS.Exit);
