@@ -96,12 +96,52 @@ namespace Watermark.Tests
                 Assert.Contains("底部设置", cut.Markup);
             });
 
+            // 比例 1:1 on a single-photo template: the export is square
+            cut.WaitForAssertion(() =>
+            {
+                cut.FindAll("button").First(b => b.TextContent.Trim() == "比例").Click();
+                cut.FindAll("div").Last(d => d.TextContent.Trim() == "1:1").Click();
+            });
+
             cut.Find(".p-page-stack-bar button").Click();
             cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click());
 
             var device = (Device)Services.GetRequiredService<IClientInstance>();
             cut.WaitForAssertion(() => Assert.Equal(["a", "b"], device.Saved.Select(s => s.Name)));
-            Assert.All(device.Saved, s => Assert.Equal([0xFF, 0xD8], s.Image[..2]));
+            Assert.All(device.Saved, s =>
+            {
+                using var image = SKBitmap.Decode(s.Image);
+                Assert.Equal(image.Width, image.Height);
+            });
+        }
+
+        [Fact]
+        public void DesignerSaveShowsTheNewNameOnHomeAndKeepsAStoreLogoInTheTemplate()
+        {
+            Global.DeviceType = Shared.Enums.DeviceType.Android;
+            var id = SaveTemplate();
+            var canvas = GlobalCache.DownloadedTemplates[0].WMCanvas;
+            canvas.Children[0].Controls.Add(new WMLogo { Name = "Logo", Percent = 20 });
+            File.WriteAllText(Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json"), Global.CanvasSerialize(canvas));
+            File.WriteAllBytes(Global.AppPath.LogoesFolder + "store.jpg", Jpeg());
+            Services.GetRequiredService<NavigationManager>().NavigateTo("/");
+            var cut = Render<Watermark.Razor.Main>();
+            cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "编辑").Click());
+            cut.WaitForAssertion(() => Assert.NotNull(cut.FindComponent<Watermark.Razor.Components.Design>().Instance.CurrentCanvas));
+
+            cut.Find(".mdi-cog-outline").ParentElement.Click();
+            cut.FindAll(".m-tab").First(t => t.TextContent == "画布").Click();
+            cut.FindAll("input").First(i => i.GetAttribute("value") == "测试模板").Input("改名模板");
+            cut.FindAll(".m-tab").First(t => t.TextContent == "图层").Click();
+            // the logo layer's empty picture (40 px) opens the logo store; picking a logo copies it into the template
+            cut.FindAll(".image-select").First(d => d.GetAttribute("style").Contains("width:40px")).Click();
+            cut.WaitForAssertion(() => cut.Find(".wm-container img").Click());
+            cut.WaitForAssertion(() => Assert.True(File.Exists(Path.Combine(Global.AppPath.TemplatesFolder + id, "store.jpg"))));
+
+            cut.Find(".mdi-content-save-outline").ParentElement.ParentElement.Click();
+            cut.Find(".p-page-stack-bar .mdi-arrow-left").Click();
+            cut.WaitForAssertion(() => Assert.Contains("改名模板", cut.Find(".m-card").TextContent));
+            Assert.Equal("store.jpg", Global.ReadConfigFromPath(Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json")).Children[0].Controls.OfType<WMLogo>().Single().Path);
         }
 
         [Fact]

@@ -437,6 +437,8 @@ public partial class PreviewPage : PStackPageBase
     {
         ClientInstance.Haptic();
         CurrentTemplateCanvas.LengthWidthRatio = v;
+        // 单图按画幅的比例输出（拼图用下面的尺寸）
+        CurrentTemplateCanvas.FrameProperties.Enabled = true;
         var wh = v.Split(":");
         double x = Convert.ToDouble(wh[0]);
         double y = Convert.ToDouble(wh[1]);

@@ -234,6 +234,7 @@ namespace Watermark.Razor.Components
                     GlobalCache.DownloadedTemplates.Remove(model);
                     var thumb = await helper.GenerationAsync(CurrentCanvas, null, true, false);
                     model.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", thumb);
+                    model.Name = CurrentCanvas.Name;
                     GlobalCache.DownloadedTemplates.Insert(idx, model);
                     await InvokeAsync(StateHasChanged);
                 }

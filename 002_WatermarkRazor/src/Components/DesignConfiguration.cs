@@ -684,6 +684,10 @@ namespace Watermark.Razor.Components
             Logo.Path = pair.Key;
 
             var p = Watermark.Shared.Models.Global.AppPath.LogoesFolder + Path.DirectorySeparatorChar + Logo.Path;
+            // 复制进模板目录：重新打开设计页、编辑页和上传的模板包都从模板目录读 Logo
+            var folder = Watermark.Shared.Models.Global.AppPath.TemplatesFolder + canvas!.ID;
+            Directory.CreateDirectory(folder);
+            File.Copy(p, folder + Path.DirectorySeparatorChar + Logo.Path, true);
             var dic = new ConcurrentDictionary<string, byte[]>();
             Watermark.Shared.Models.Global.ImageFile2Base64(dic, p, Logo.ID);
             ImagesBase64[Logo.ID] = await JSRuntime.InvokeAsync<string>("byteToUrl", dic.First().Value);
