@@ -23,9 +23,6 @@ builder.Services.AddScoped<IClientInstance, DeviceClient>();
 var app = builder.Build();
 string Folder(string key) => typeof(DeviceClient).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
 app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Folder("AppWwwroot")) });
-var mdi = Folder("MdiFont");
-app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.Combine(mdi, "css")), RequestPath = "/css" });
-app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.Combine(mdi, "fonts")), RequestPath = "/fonts" });
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>()
