@@ -110,6 +110,7 @@ namespace Watermark.Tests
             cut.WaitForAssertion(() => Assert.Equal(["a", "b"], device.Saved.Select(s => s.Name)));
             Assert.All(device.Saved, s =>
             {
+                Assert.Equal([0xFF, 0xD8], s.Image[..2]);
                 using var image = SKBitmap.Decode(s.Image);
                 Assert.Equal(image.Width, image.Height);
             });
