@@ -132,10 +132,11 @@ namespace Watermark.Tests
 
             cut.Find(".mdi-cog-outline").ParentElement.Click();
             cut.FindAll(".m-tab").First(t => t.TextContent == "画布").Click();
-            cut.FindAll("input").First(i => i.GetAttribute("value") == "测试模板").Input("改名模板");
+            // a tab shows once the renderer is free (the preview may be rendering)
+            cut.WaitForAssertion(() => cut.FindAll("input").First(i => i.GetAttribute("value") == "测试模板").Input("改名模板"));
             cut.FindAll(".m-tab").First(t => t.TextContent == "图层").Click();
             // the logo layer's empty picture (40 px) opens the logo store; picking a logo copies it into the template
-            cut.FindAll(".image-select").First(d => d.GetAttribute("style").Contains("width:40px")).Click();
+            cut.WaitForAssertion(() => cut.FindAll(".image-select").First(d => d.GetAttribute("style").Contains("width:40px")).Click());
             cut.WaitForAssertion(() => cut.Find(".wm-container img").Click());
             cut.WaitForAssertion(() => Assert.True(File.Exists(Path.Combine(Global.AppPath.TemplatesFolder + id, "store.jpg"))));
 
