@@ -13,13 +13,30 @@ namespace Watermark.Tests
     [Collection("Global")]
     public class PageTests : BunitContext, IAsyncLifetime
     {
-        // 手机的替身：记下 Save 收到的图片
+        // 手机的替身：记下 Save 收到的图片，选图依次交出 Picks
         class Device(APIHelper api, WMDesignFunc designFunc) : ClientInstance(api, designFunc)
         {
             public List<(byte[] Image, string Name)> Saved { get; } = new();
+            public Queue<string> Picks { get; } = new();
+            public bool StorageFull { get; set; }
             public override void Haptic() { }
             public override void SetColor(string hex) { }
-            public override void Save(byte[] image, string fileName) => Saved.Add((image, fileName));
+            public override Task<string> PickAsync() => Task.FromResult(Picks.TryDequeue(out var f) ? f : null);
+            public override void Save(byte[] image, string fileName)
+            {
+                if (StorageFull) throw new IOException("存储空间不足");
+                Saved.Add((image, fileName));
+            }
+        }
+
+        Device Phone => (Device)Services.GetRequiredService<IClientInstance>();
+
+        static List<string> Photos(params string[] names)
+        {
+            var dir = Directory.CreateTempSubdirectory("wm-photos").FullName;
+            var paths = names.Select(n => Path.Combine(dir, n)).ToList();
+            paths.ForEach(n => File.WriteAllBytes(n, Jpeg()));
+            return paths;
         }
 
         public PageTests()
@@ -64,7 +81,7 @@ namespace Watermark.Tests
             var cut = Render<PPageStack>(p => p.AddChildContent<HomePage>());
             cut.FindComponent<InputFile>().UploadFiles(
                 InputFileContent.CreateFromBinary(Jpeg(), "a.jpg"),
-                InputFileContent.CreateFromBinary(Jpeg(), "b.jpg"));
+                InputFileContent.CreateFromBinary(Jpeg(), "b.jpeg"));
             cut.WaitForAssertion(() => Assert.Contains("已导入 2 张", cut.Markup));
 
             cut.FindAll("button").First(b => b.TextContent.Trim() == "使用").Click();
@@ -74,7 +91,7 @@ namespace Watermark.Tests
                 var page = cut.FindComponent<PreviewPage>().Instance;
                 Assert.Equal(id, page.templateId);
                 var temp = Path.Combine(Global.AppPath.ThumbnailFolder, "temp");
-                Assert.Equal([Path.Combine(temp, "a.jpg"), Path.Combine(temp, "b.jpg")], page.Images.Select(x => x.Path));
+                Assert.Equal([Path.Combine(temp, "a.jpg"), Path.Combine(temp, "b.jpeg")], page.Images.Select(x => x.Path));
             });
         }
 
@@ -114,6 +131,39 @@ namespace Watermark.Tests
                 using var image = SKBitmap.Decode(s.Image);
                 Assert.Equal(image.Width, image.Height);
             });
+
+            // a failed save shows its error and takes the loader away
+            device.StorageFull = true;
+            cut.WaitForAssertion(() => cut.Find(".p-page-stack-bar button").Click());
+            cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click());
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".m-snack"), s => s.TextContent.Contains("存储空间不足")));
+            Assert.DoesNotContain("导出中", cut.Markup);
+        }
+
+        [Fact]
+        public void SplitAddsAPhotoOnceSavesItAndShowsASaveError()
+        {
+            var names = Photos("a.jpg", "b.jpg");
+            Services.GetRequiredService<NavigationManager>().NavigateTo($"/split/{Uri.EscapeDataString(string.Join(";", names))}");
+            var cut = Render<Watermark.Razor.Main>();
+            cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".m-sortable__item img").Count));
+
+            // a photo already in the list is not added again
+            Phone.Picks.Enqueue(names[0]);
+            cut.Find(".mdi-plus").ParentElement.Click();
+            cut.WaitForAssertion(() => Assert.Empty(Phone.Picks));
+            Assert.Equal(2, cut.FindAll(".m-sortable__item").Count);
+
+            cut.WaitForAssertion(() => cut.Find(".mdi-content-save").ParentElement.Click());
+            cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click();
+            cut.WaitForAssertion(() => Assert.StartsWith("DFX_", Assert.Single(Phone.Saved).Name));
+
+            // a failed save shows its error, and the save button comes back
+            Phone.StorageFull = true;
+            cut.WaitForAssertion(() => cut.Find(".mdi-content-save").ParentElement.Click());
+            cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click();
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".m-snack"), s => s.TextContent.Contains("存储空间不足")));
+            cut.WaitForAssertion(() => cut.Find(".mdi-content-save"));
         }
 
         [Fact]
@@ -144,6 +194,51 @@ namespace Watermark.Tests
             cut.Find(".p-page-stack-bar .mdi-arrow-left").Click();
             cut.WaitForAssertion(() => Assert.Contains("改名模板", cut.Find(".m-card").TextContent));
             Assert.Equal("store.jpg", Global.ReadConfigFromPath(Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json")).Children[0].Controls.OfType<WMLogo>().Single().Path);
+        }
+
+        [Fact]
+        public void DesignerKeepsTheLastImageAPickGaveAndShowsASaveError()
+        {
+            Global.DeviceType = Shared.Enums.DeviceType.Android;
+            var id = SaveTemplate();
+            var canvas = GlobalCache.DownloadedTemplates[0].WMCanvas;
+            canvas.ImageProperties.Show = true;
+            File.WriteAllText(Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json"), Global.CanvasSerialize(canvas));
+            var photos = Photos("a.jpg", "x.jpg");
+            File.WriteAllText(photos[1], "不是图片");
+            Services.GetRequiredService<NavigationManager>().NavigateTo("/design/" + id);
+            var cut = Render<Watermark.Razor.Main>();
+            cut.WaitForAssertion(() => Assert.NotNull(cut.FindComponent<Watermark.Razor.Components.Design>().Instance.CurrentCanvas));
+            cut.Find(".mdi-cog-outline").ParentElement.Click();
+
+            // 画布: a base image that is no image changes nothing; a photo then shows as the base image
+            cut.FindAll(".m-tab").First(t => t.TextContent == "画布").Click();
+            Phone.Picks.Enqueue(photos[1]);
+            Phone.Picks.Enqueue(photos[0]);
+            cut.WaitForAssertion(() => cut.Find(".image-select").Click());
+            cut.WaitForAssertion(() => Assert.Single(Phone.Picks));
+            cut.Find(".image-select").Click();
+            cut.WaitForAssertion(() => Assert.True(File.Exists(Path.Combine(Global.AppPath.TemplatesFolder + id, "default.jpg"))));
+
+            // 图层: the container's picked photo shows at once; a file that is no image keeps it
+            cut.FindAll(".m-tab").First(t => t.TextContent == "图层").Click();
+            var container = cut.FindComponent<Watermark.Razor.Components.Design>().Instance.CurrentCanvas.Children[0];
+            Phone.Picks.Enqueue(photos[0]);
+            cut.WaitForAssertion(() => cut.FindAll(".image-select").First(d => d.GetAttribute("style").Contains("width:250px")).Click());
+            cut.WaitForAssertion(() => cut.FindAll("img").First(i => i.GetAttribute("style").Contains("width:245px")));
+            Assert.Equal("a.jpg", container.Path);
+            Phone.Picks.Enqueue(photos[1]);
+            cut.FindAll("img").First(i => i.GetAttribute("style").Contains("width:245px")).Click();
+            cut.WaitForAssertion(() => Assert.Empty(Phone.Picks));
+            Assert.Equal("a.jpg", container.Path);
+
+            // a save that can't write config.json shows the error, not success
+            var config = Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json");
+            File.Delete(config);
+            Directory.CreateDirectory(config);
+            cut.Find(".mdi-content-save-outline").ParentElement.ParentElement.Click();
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".m-snack"), s => s.TextContent.Contains("config.json")));
+            Assert.DoesNotContain(cut.FindAll(".m-snack"), s => s.TextContent.Contains("保存成功"));
         }
 
         [Fact]

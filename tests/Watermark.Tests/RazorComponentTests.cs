@@ -25,6 +25,19 @@ namespace Watermark.Tests
                 method.Name == "GetVersion" ? "1.0.0" : method.ReturnType == typeof(Task<bool>) ? Task.FromResult(false) : method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
         }
 
+        // an update is found and its download runs until the test ends
+        class UpdateClient : TestClient
+        {
+            public int Downloads;
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name == "CheckUpdate" ? Task.FromResult(true) : method.Name == "Update" ? DownloadForever() : base.Invoke(method, args);
+            Task DownloadForever()
+            {
+                Downloads++;
+                return new TaskCompletionSource().Task;
+            }
+        }
+
         public RazorComponentTests()
         {
             Services.AddWatermarkServices();
@@ -118,6 +131,16 @@ namespace Watermark.Tests
             Assert.Empty(container.Controls);
             cut.Find(".remove").Click();
             Assert.Empty(canvas.Children);
+        }
+
+        [Fact]
+        public void SettingPage_update_tapped_twice_downloads_once()
+        {
+            Services.AddScoped(_ => DispatchProxy.Create<IClientInstance, UpdateClient>());
+            var cut = Render<SettingPage>();
+            cut.FindAll("button").First(b => b.TextContent.Trim() == "更新").Click();
+            cut.FindAll("button").First(b => b.TextContent.Trim() == "更新").Click();
+            Assert.Equal(1, ((UpdateClient)Services.GetRequiredService<IClientInstance>()).Downloads);
         }
 
         [Fact]

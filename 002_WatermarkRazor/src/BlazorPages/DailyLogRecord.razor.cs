@@ -94,7 +94,8 @@ public class DailyLogRecord:PStackPageBase
         builder.AddComponentParameter(4, "ShowEtc", true);
         builder.AddComponentParameter(5, "Dense", true);
         builder.AddComponentParameter(6, "Value", Month);
-        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, d => { Month = d; }));
+        // The reload is awaited here, so its errors reach the renderer and the charts re-render once it ends.
+        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, async d => { month = d; await init(); }));
         builder.AddComponentParameter(8, "ValueExpression", (Expression<Func<int>>)(() => Month));
         builder.CloseComponent();
     };
@@ -218,7 +219,5 @@ public class DailyLogRecord:PStackPageBase
                 Series2.Add(chart);
             }
         }
-        // A month change calls this without awaiting it: show the new data once it is here.
-        StateHasChanged();
     }
 }

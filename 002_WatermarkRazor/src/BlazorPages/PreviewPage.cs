@@ -329,8 +329,7 @@ public partial class PreviewPage : PStackPageBase
         {
             ClientInstance.Haptic();
             openSave = false;
-            // The loader stays up through the loop and is only hidden on success. If an error is
-            // thrown partway, the loader is not hidden there.
+            // The loader stays up through the loop; it is hidden on success and in the catch below.
             loadingService.Show(0);
             StateHasChanged();
             int cot = 1;
@@ -358,6 +357,7 @@ public partial class PreviewPage : PStackPageBase
         }
         catch (Exception e)
         {
+            loadingService.Hide();
             Common.ShowMsg(PopupService, e.Message, AlertTypes.Error);
         }
 

@@ -14,11 +14,12 @@ namespace Watermark.Razor.BlazorPages;
 
 [Layout(typeof(MainLayout))]
 [Route("/settings")]
-public class SettingPage : PStackPageBase
+public class SettingPage : PStackPageBase, IDisposable
 {
     private bool openVip = false;
     private bool checkUpdate = false;
     private int DownLoadProgress = 0;
+    private bool updating = false;
     private bool openLogoDialog = false;
     private bool showUpdateOverlay = false;
     private bool ShowQuestion { get; set; } = false;
@@ -425,8 +426,8 @@ public class SettingPage : PStackPageBase
             showUpdateOverlay = true;
         }
 
-        // Subscribed once per page instance. It runs whenever any page pushed from here is popped.
-        NavController.PageClosed += new EventHandler<Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs>((object e, Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs v) =>
+        // Subscribed once per page instance and removed in Dispose. It runs whenever any page pushed from here is popped.
+        NavController.PageClosed += pageClosed = new EventHandler<Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs>((object e, Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs v) =>
         {
             // Restores the white bar colour on every close. OpenSettings sets a grey colour while
             // the app settings page is open.
@@ -458,15 +459,17 @@ public class SettingPage : PStackPageBase
     private async void Update()
     {
         ClientInstance.Haptic();
-        // Ignores the tap when no update was found or while the progress bar is already showing.
+        // Ignores the tap when no update was found or while a download is running.
         // Without this, the same download could start a second time.
-        if (!checkUpdate || DownLoadProgress > 0)
+        if (!checkUpdate || updating)
         {
             return;
         }
+        updating = true;
         // Completes once ClientInstance.Update has finished. Progress then goes back to 0, which
         // hides the bar here and in the update dialog.
         await ClientInstance.Update(DownloadProgressChanged);
+        updating = false;
         DownLoadProgress = 0;
         StateHasChanged();
     }
@@ -506,6 +509,8 @@ public class SettingPage : PStackPageBase
     /// </summary>
     [Inject]
     PageStackNavController NavController { get; set; }
+    private EventHandler<Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs> pageClosed;
+    public void Dispose() => NavController.PageClosed -= pageClosed;
     private void NavControllerOnPageClosed(object sender, Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs e)
     {
         System.Console.Out.WriteLine(e.RelativeUri + " closed");

@@ -233,7 +233,8 @@ public class SplitPage : PStackPageBase
 private async void SelectSourceImageExif()
 {
     var file = await ClientInstance.PickAsync();
-    if (string.IsNullOrEmpty(file))
+    // An image already in the list is not added twice: each list item is keyed by its path.
+    if (string.IsNullOrEmpty(file) || Images.Contains(file))
         return;
     try
     {
@@ -314,24 +315,35 @@ private bool horizon = false;
 
 /// <summary>
 /// Exports from the current Order with false as the third argument, unlike the preview's true.
+/// On failure the error is shown, and finally always clears the spinner.
 /// </summary>
 private async void Export()
 {
-    ClientInstance.Haptic();
-    SrcLoading = true;
-    StateHasChanged();
+    try
+    {
+        ClientInstance.Haptic();
+        SrcLoading = true;
+        StateHasChanged();
 
-    byte[] buffer = await helper.SplitImages(Order, horizon, false);
+        byte[] buffer = await helper.SplitImages(Order, horizon, false);
 
-    // A fresh GUID gives every save a distinct "DFX_" file name.
-    string guid = Guid.NewGuid().ToString();
-    ClientInstance.Save(buffer, "DFX_" + guid);
+        // A fresh GUID gives every save a distinct "DFX_" file name.
+        string guid = Guid.NewGuid().ToString();
+        ClientInstance.Save(buffer, "DFX_" + guid);
 
-    SrcLoading = false;
-    Common.ShowMsg(PopupService, "保存成功。", AlertTypes.Success);
-    // Closes the bottom sheet once the file has been handed to Save.
-    openSave = false;
-    StateHasChanged();
+        Common.ShowMsg(PopupService, "保存成功。", AlertTypes.Success);
+        // Closes the bottom sheet once the file has been handed to Save.
+        openSave = false;
+    }
+    catch (Exception ex)
+    {
+        Common.ShowMsg(PopupService, ex.Message, AlertTypes.Error);
+    }
+    finally
+    {
+        SrcLoading = false;
+        StateHasChanged();
+    }
 }
 
 /// <summary>

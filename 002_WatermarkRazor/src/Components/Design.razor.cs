@@ -127,6 +127,8 @@ namespace Watermark.Razor.Components
         }
         private  void SaveTemplate()
         {
+            string msg = "保存成功！";
+            var type = AlertTypes.Success;
             try
             {
                 var templates = Global.AppPath.TemplatesFolder;
@@ -136,15 +138,15 @@ namespace Watermark.Razor.Components
                 var json =Global.CanvasSerialize(CurrentCanvas);
                 File.WriteAllText(directoryPath + Path.DirectorySeparatorChar + "config.json", json);
             }
-            catch
+            catch (Exception ex)
             {
+                msg = ex.Message;
+                type = AlertTypes.Error;
             }
             finally
             {
-                // This runs in finally, so the success message appears even when the folder or
-                // file write failed and the exception was swallowed.
-                string msg = "保存成功！";
-                Common.ShowMsg(PopupService, msg, AlertTypes.Success);
+                // A failed folder or file write shows its error instead of the success message.
+                Common.ShowMsg(PopupService, msg, type);
             }
         }
         string newTemplateName ="";
@@ -152,6 +154,7 @@ namespace Watermark.Razor.Components
         private async void SaveAs()
         {
             string msg = "保存成功！";
+            var type = AlertTypes.Success;
             try
             {
 
@@ -205,9 +208,10 @@ namespace Watermark.Razor.Components
             catch (Exception ex)
             {
                 msg = ex.Message;
+                type = AlertTypes.Error;
             }
-            // The exception text is also shown with the success alert style.
-            Common.ShowMsg(PopupService, msg, AlertTypes.Success);
+            // The exception text is shown with the error alert style.
+            Common.ShowMsg(PopupService, msg, type);
         }
 
 
@@ -229,22 +233,26 @@ namespace Watermark.Razor.Components
                 if (idx >= 0)
                 {
                     var model = GlobalCache.DownloadedTemplates[idx];
-                    // The entry is removed and reinserted at the same index after its thumbnail is
-                    // regenerated, so the cached list keeps its order.
-                    GlobalCache.DownloadedTemplates.Remove(model);
+                    // The entry is removed and reinserted at the same index once its thumbnail is
+                    // regenerated, so the cached list keeps its order and a failed render keeps it.
                     var thumb = await helper.GenerationAsync(CurrentCanvas, null, true, false);
                     model.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", thumb);
                     model.Name = CurrentCanvas.Name;
+                    GlobalCache.DownloadedTemplates.Remove(model);
                     GlobalCache.DownloadedTemplates.Insert(idx, model);
                     await InvokeAsync(StateHasChanged);
                 }
                 Global.Callback?.Invoke();
-                // The handler unsubscribes itself after the first pop so a closed page does not
-                // react to later pops; if anything above throws, it stays subscribed.
-                NavController.StackPop -= Poped;
             }
             catch (Exception ex)
             {
+                Common.ShowMsg(PopupService, ex.Message, AlertTypes.Error);
+            }
+            finally
+            {
+                // The handler unsubscribes itself after the first pop so a closed page does not
+                // react to later pops, also when anything above throws.
+                NavController.StackPop -= Poped;
             }
         }
         bool? openSetting = false;

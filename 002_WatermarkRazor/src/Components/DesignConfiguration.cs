@@ -595,8 +595,9 @@ namespace Watermark.Razor.Components
 
             // Decoding the same file twice is deliberate. AutoOrient takes the codec for the
             // orientation data and the decoded bitmap for the pixels. The result is written as a
-            // thumbnail over any earlier default.jpg.
+            // thumbnail over any earlier default.jpg; a file that is no image changes nothing.
             var bitmap = SkiaSharp.SKBitmap.Decode(f);
+            if (bitmap is null) return;
             var codec = SkiaSharp.SKCodec.Create(f);
             var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
             Watermark.Shared.Models.Global.WriteThumbnailImage(bitmap2, p);
@@ -651,6 +652,7 @@ namespace Watermark.Razor.Components
             {
                 // SelectContainer is expected to set mContainer.Path to the full path of the
                 // chosen source file. An empty Path means nothing was chosen.
+                var oldPath = mContainer.Path;
                 await SelectContainer!(mContainer);
                 if (string.IsNullOrEmpty(mContainer.Path)) return;
 
@@ -659,7 +661,8 @@ namespace Watermark.Razor.Components
                 var p = Watermark.Shared.Models.Global.AppPath.TemplatesFolder + canvas!.ID + Path.DirectorySeparatorChar + Path.GetFileName(mContainer.Path);
 
                 using var bitmap = SkiaSharp.SKBitmap.Decode(mContainer.Path);
-                if (bitmap is null) return;
+                // A file that is no image keeps the container's earlier picture.
+                if (bitmap is null) { mContainer.Path = oldPath; return; }
 
                 var codec = SkiaSharp.SKCodec.Create(mContainer.Path);
                 using var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
@@ -672,6 +675,8 @@ namespace Watermark.Razor.Components
                 // in OnInitializedAsync join this name onto the template folder.
                 mContainer.Path = Path.GetFileName(mContainer.Path);
                 ImagesBase64[mContainer.ID] = await JSRuntime.InvokeAsync<string>("byteToUrl", dic.First().Value);
+                // The callback's own render ran at the first await, before the new preview existed.
+                StateHasChanged();
             }
         }
 

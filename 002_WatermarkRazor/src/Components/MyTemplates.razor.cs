@@ -167,7 +167,7 @@ public class MyTemplates : ComponentBase, IDisposable
                     card.CloseComponent();
                     card.OpenComponent<IconButton>(80);
                     card.AddComponentParameter(81, "Icon", ICONS.Edit);
-                    card.AddComponentParameter(82, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Download(t.WatermarkId)));
+                    card.AddComponentParameter(82, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadEdit(t.WatermarkId)));
                     card.AddComponentParameter(83, "Elevation", (StringNumber)1);
                     card.CloseComponent();
                 }));
@@ -438,12 +438,13 @@ public class MyTemplates : ComponentBase, IDisposable
                 Directory.Delete(Global.AppPath.TemplatesFolder + id, true);
                 StateHasChanged();
             }
-            catch
+            catch (Exception ex)
             {
+                Common.ShowMsg(PopupService, ex.Message, Masa.Blazor.AlertTypes.Error);
             }finally
             {
                 // The list is reloaded in finally, so the cards reflect the disk even when the
-                // delete throws and the empty catch swallows the error.
+                // delete throws and the catch shows the error.
                 loadingMessage = "正在加载...";
                 await InitTemplates();
             }

@@ -6,14 +6,13 @@ public partial class SavePanel
     [Parameter]
     public EventCallback ExportEvent { get; set; }
 
-    private void Export()
+    private async Task Export()
     {
         // Without this check, a panel with no handler bound does nothing.
         if (ExportEvent.HasDelegate)
         {
-            // The returned task isn't awaited, so Export returns before the host finishes
-            // exporting.
-            ExportEvent.InvokeAsync();
+            // Awaited, so a failed export reaches the caller instead of being lost.
+            await ExportEvent.InvokeAsync();
         }
     }
 }

@@ -306,30 +306,31 @@ namespace Watermark.Razor.Components
             if (string.IsNullOrEmpty(UserName))
             {
                 Error = "邮箱不能为空";
+                Common.ShowMsg(PopupService, Error, AlertTypes.Error);
                 return;
             }
 
             if (!Regex.IsMatch(UserName, "^[A-Za-z0-9\\u4e00-\\u9fa5]+@[a-zA-Z0-9_-]+(\\.[a-zA-Z0-9_-]+)+$"))
             {
                 Error = "邮箱格式不正确";
+                Common.ShowMsg(PopupService, Error, AlertTypes.Error);
                 return;
             }
 
-            // The countdown only starts after the server reports the mail as sent. A failed send
-            // leaves the button usable.
+            // Set before the mail is requested, so the next render disables the button at once
+            // and a second click sends no second mail. A failed send leaves the button usable.
+            _processing = true;
+            _processingTime = 60;
             API<string> response = await new APIHelper().SendMail(UserName);
             if (response == null || response.success != true)
             {
+                _processing = false;
                 // With no server message the error popup text is empty.
                 Common.ShowMsg(PopupService, response?.message?.content ?? "", AlertTypes.Error);
                 return;
             }
 
             Common.ShowMsg(PopupService, "发送成功", AlertTypes.Success);
-            // Set before the background loop starts, so the next render disables the button at
-            // once.
-            _processing = true;
-            _processingTime = 60;
             // The loop runs on a thread-pool thread so the one-second sleeps do not block the UI.
             // Awaiting it keeps this method suspended until the lock ends.
             await Task.Run(delegate

@@ -329,27 +329,31 @@ namespace Watermark.Razor.Components
             if (string.IsNullOrEmpty(UserName))
             {
                 Error = "邮箱不能为空";
+                Common.ShowMsg(Snackbar, Error, Severity.Error);
                 return;
             }
             else if (!System.Text.RegularExpressions.Regex.IsMatch(UserName, @"^[A-Za-z0-9\u4e00-\u9fa5]+@[a-zA-Z0-9_-]+(\.[a-zA-Z0-9_-]+)+$"))
             {
                 Error = "邮箱格式不正确";
+                Common.ShowMsg(Snackbar, Error, Severity.Error);
                 return;
             }
+            // While this is true, the send button is disabled and shows the remaining seconds
+            // instead of its label. Set before the mail is requested, this blocks a second mail
+            // request until the countdown ends.
+            this._processing = true;
+            this._processingTime = 60;
             var server= new APIHelper();
             var ret = await server.SendMail(UserName);
             if(ret==null || !ret.success)
             {
-                // A failed send leaves _processing false, so the button stays usable for a retry.
+                // A failed send clears _processing, so the button stays usable for a retry.
                 // A missing server message gives an empty snackbar text.
+                this._processing = false;
                 Common.ShowMsg(Snackbar, ret?.message?.content ?? "", Severity.Error);
                 return;
             }
             Common.ShowMsg(Snackbar, "发送成功", Severity.Success);
-            // While this is true, the send button is disabled and shows the remaining seconds
-            // instead of its label. This blocks a second mail request until the countdown ends.
-            this._processing = true;
-            this._processingTime = 60;
             // The countdown runs on a pool thread. Each tick re-renders through InvokeAsync
             // because StateHasChanged must run on the renderer's context. Starting from 60, the
             // label counts down to 0 over about 60 seconds, one second per step.

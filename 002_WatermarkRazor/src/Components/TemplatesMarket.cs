@@ -321,11 +321,6 @@ namespace Watermark.Razor.Components
             // it feeds all pages.
             newest = release.OrderByDescending(x => x.DateTimeCreated).Where(x => !x.Recommend && x.CanvasType == CanvasType.Simple).ToList();
 
-            // Ceiling division into pages of 12. For example, 25 templates gives (25 + 11) / 12 =
-            // 3 pages, and 24 gives exactly 2. It counts every newest template, including those
-            // from subscribed designers that line 288 later filters out.
-            pageCount = (newest.Count + 11) / 12;
-
             var splits = release.Where(x => x.CanvasType == CanvasType.Split).ToList();
             // UnionBy keeps the first occurrence of each WatermarkId, so a template appearing in
             // several groups is stored once. Search, subscribed sections and Src assignment all
@@ -334,6 +329,10 @@ namespace Watermark.Razor.Components
                 .UnionBy(splits, x => x.WatermarkId).ToList();
 
             subUser = await IntiSubscribedUserList();
+            // Ceiling division into pages of 12. For example, 25 templates gives (25 + 11) / 12 =
+            // 3 pages, and 24 gives exactly 2. Like the "最新" section, it leaves out the templates
+            // of subscribed designers.
+            pageCount = (newest.Count(x => !subUser.Contains(x.UserId)) + 11) / 12;
             subscribed = new List<Tuple<string, List<Shared.Models.WMZipedTemplate>>>();
             foreach (var su in subUser)
             {

@@ -123,25 +123,25 @@ public class UpdateDialog : ComponentBase
     }
 
     /// <summary>
-    /// Without a bound UpdateEvet the button does nothing; the returned task is not awaited, so the
-    /// parent's handler finishes on its own.
+    /// Without a bound UpdateEvet the button does nothing; the returned task is awaited, so the
+    /// parent's errors reach the caller.
     /// </summary>
-    private void Update()
+    private async Task Update()
     {
         if (UpdateEvet.HasDelegate)
         {
-            UpdateEvet.InvokeAsync();
+            await UpdateEvet.InvokeAsync();
         }
     }
 
     /// <summary>
     /// Same rule as Update: no bound CloseEvet means the click is ignored.
     /// </summary>
-    void Close()
+    async Task Close()
     {
         if (CloseEvet.HasDelegate)
         {
-            CloseEvet.InvokeAsync();
+            await CloseEvet.InvokeAsync();
         }
     }
 }

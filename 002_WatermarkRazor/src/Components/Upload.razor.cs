@@ -131,9 +131,9 @@ public class Upload : ComponentBase, IAsyncDisposable
     {
         try
         {
-            // Only names ending in "pg" are kept, which covers .jpg and .jpeg; anything else is
-            // skipped silently.
-            if (efile == null || !efile.Name.ToLower().EndsWith("pg"))
+            // Only names ending in "pg" or "jpeg" are kept, which covers .jpg and .jpeg; anything
+            // else is skipped silently.
+            if (efile == null || !(efile.Name.ToLower().EndsWith("pg") || efile.Name.ToLower().EndsWith("jpeg")))
             {
                 return;
             }

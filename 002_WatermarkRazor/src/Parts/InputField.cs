@@ -15,7 +15,7 @@ namespace Watermark.Razor.Parts
             builder.AddAttribute(1, "style", "display:flex; justify-content:space-between");
             builder.OpenComponent<Label>(2);
             builder.AddComponentParameter(3, "Name", Name);
-            builder.AddComponentParameter(4, "Small", true);
+            builder.AddComponentParameter(4, "Small", Small);
             builder.CloseComponent();
             builder.AddMarkupContent(5, "\n    ");
             builder.OpenElement(6, "div");
