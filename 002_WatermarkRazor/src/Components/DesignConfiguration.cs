@@ -596,10 +596,10 @@ namespace Watermark.Razor.Components
             // Decoding the same file twice is deliberate. AutoOrient takes the codec for the
             // orientation data and the decoded bitmap for the pixels. The result is written as a
             // thumbnail over any earlier default.jpg; a file that is no image changes nothing.
-            var bitmap = SkiaSharp.SKBitmap.Decode(f);
+            using var bitmap = SkiaSharp.SKBitmap.Decode(f);
             if (bitmap is null) return;
-            var codec = SkiaSharp.SKCodec.Create(f);
-            var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
+            using var codec = SkiaSharp.SKCodec.Create(f);
+            using var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
             Watermark.Shared.Models.Global.WriteThumbnailImage(bitmap2, p);
             Watermark.Shared.Models.Global.ImageFile2Base64(dic, p, "default");
             // dic.First() relies on ImageFile2Base64 having added exactly the "default" entry. An
@@ -664,7 +664,7 @@ namespace Watermark.Razor.Components
                 // A file that is no image keeps the container's earlier picture.
                 if (bitmap is null) { mContainer.Path = oldPath; return; }
 
-                var codec = SkiaSharp.SKCodec.Create(mContainer.Path);
+                using var codec = SkiaSharp.SKCodec.Create(mContainer.Path);
                 using var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
 
                 Watermark.Shared.Models.Global.WriteThumbnailImage(bitmap2, p);

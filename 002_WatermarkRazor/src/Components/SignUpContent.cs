@@ -116,7 +116,7 @@ namespace Watermark.Razor.Components
                 // reset.
                 __builder.AddComponentParameter(63, "Disabled", RuntimeHelpers.TypeCheck(_processing));
                 __builder.AddComponentParameter(64, "OnClick", RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, ProcessSomething)));
-                __builder.AddComponentParameter(65, "Color", "Color.Primary");
+                __builder.AddComponentParameter(65, "Color", "primary");
                 __builder.AddComponentParameter(66, "Small", true);
                 __builder.AddComponentParameter(67, "Style", "height:30px;");
                 __builder.AddComponentParameter(68, "Elevation", RuntimeHelpers.TypeCheck(((StringNumber)(0))));

@@ -421,9 +421,9 @@ namespace Watermark.Razor.Components
             card.OpenComponent<Parts.IconButton>(122);
             card.AddComponentParameter(123, "Elevation", (StringNumber)5);
             card.AddComponentParameter(124, "Icon", ICONS.Bell);
-            // The bell is grey when some section title equals the designer's display name, and
-            // warning-coloured otherwise. This compares names, not user IDs.
-            card.AddComponentParameter(125, "IconColor", subscribed.Any(x => x.Item1 == t.UserDisplayName) ? "#747474" : "warning");
+            // The bell is grey when the designer is subscribed, and warning-coloured otherwise.
+            // This compares user IDs, not names.
+            card.AddComponentParameter(125, "IconColor", subUser.Contains(t.UserId) ? "#747474" : "warning");
             card.AddComponentParameter(126, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { Subscribe(t.UserId); }));
             card.AddComponentParameter(127, "Style", "margin-right:10px");
             card.CloseComponent();
