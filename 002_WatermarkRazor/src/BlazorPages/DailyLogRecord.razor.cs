@@ -35,12 +35,10 @@ public class DailyLogRecord:PStackPageBase
         {
             return month;
         }
-        // Setting Month reloads both charts. The task from init is not awaited, so the assignment
-        // returns before the new data arrives.
+        // Setting Month only stores it; the month selector then reloads both charts through init.
         set
         {
             month = value;
-            init();
         }
     }
 
@@ -95,7 +93,7 @@ public class DailyLogRecord:PStackPageBase
         builder.AddComponentParameter(5, "Dense", true);
         builder.AddComponentParameter(6, "Value", Month);
         // The reload is awaited here, so its errors reach the renderer and the charts re-render once it ends.
-        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, async d => { month = d; await init(); }));
+        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, async d => { Month = d; await init(); }));
         builder.AddComponentParameter(8, "ValueExpression", (Expression<Func<int>>)(() => Month));
         builder.CloseComponent();
     };
