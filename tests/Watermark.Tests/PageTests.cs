@@ -99,9 +99,7 @@ namespace Watermark.Tests
         public void PreviewShowsPhotoAndExportSavesOneJpegPerPhoto()
         {
             var id = SaveTemplate();
-            var dir = Directory.CreateTempSubdirectory("wm-photos").FullName;
-            var names = new[] { "a", "b" }.Select(n => Path.Combine(dir, n + ".jpg")).ToList();
-            names.ForEach(n => File.WriteAllBytes(n, Jpeg()));
+            var names = Photos("a.jpg", "b.jpg");
 
             // 经路由进入，页面在 MainLayout 里
             Services.GetRequiredService<NavigationManager>().NavigateTo($"/preview/{Uri.EscapeDataString(string.Join(";", names))}/{id}");
@@ -123,7 +121,7 @@ namespace Watermark.Tests
             cut.Find(".p-page-stack-bar button").Click();
             cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains("保存")).Click());
 
-            var device = (Device)Services.GetRequiredService<IClientInstance>();
+            var device = Phone;
             cut.WaitForAssertion(() => Assert.Equal(["a", "b"], device.Saved.Select(s => s.Name)));
             Assert.All(device.Saved, s =>
             {
@@ -203,7 +201,8 @@ namespace Watermark.Tests
             var id = SaveTemplate();
             var canvas = GlobalCache.DownloadedTemplates[0].WMCanvas;
             canvas.ImageProperties.Show = true;
-            File.WriteAllText(Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json"), Global.CanvasSerialize(canvas));
+            var config = Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json");
+            File.WriteAllText(config, Global.CanvasSerialize(canvas));
             var photos = Photos("a.jpg", "x.jpg");
             File.WriteAllText(photos[1], "不是图片");
             Services.GetRequiredService<NavigationManager>().NavigateTo("/design/" + id);
@@ -233,7 +232,6 @@ namespace Watermark.Tests
             Assert.Equal("a.jpg", container.Path);
 
             // a save that can't write config.json shows the error, not success
-            var config = Path.Combine(Global.AppPath.TemplatesFolder + id, "config.json");
             File.Delete(config);
             Directory.CreateDirectory(config);
             cut.Find(".mdi-content-save-outline").ParentElement.ParentElement.Click();
