@@ -170,7 +170,7 @@ namespace Watermark.Andorid
                 File.Copy(file, Global.AppPath.LogoesFolder + name);
                 logo.Path = name;
             };
-            designFunc.ImportFontEvt2 = async id =>
+            designFunc.ImportFontEvt = async id =>
             {
                 var file = await PickFontAsync();
                 if (string.IsNullOrEmpty(file) || !fontExtensions.Contains(Path.GetExtension(file).ToLowerInvariant())) return;

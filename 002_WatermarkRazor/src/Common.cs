@@ -12,12 +12,12 @@ public static class Common {
             config => { config.ShowCloseIcon = false; });
     }
 
-    public static void ShowMsg(Masa.Blazor.IPopupService PopupService, string message, Masa.Blazor.AlertTypes _alertType) {
+    public static void ShowMsg(Masa.Blazor.IPopupService popupService, string message, Masa.Blazor.AlertTypes alertType) {
         // The returned task is not awaited, so this returns before the message is shown.
-        PopupService.EnqueueSnackbarAsync(message, _alertType, false);
+        popupService.EnqueueSnackbarAsync(message, alertType, false);
     }
 
-    public static void ShowMsg(Masa.Blazor.IPopupService PopupService, string message, string actionName, Func<System.Threading.Tasks.Task> func) {
-        PopupService.EnqueueSnackbarAsync(new Masa.Blazor.Presets.SnackbarOptions(message, actionName, func));
+    public static void ShowMsg(Masa.Blazor.IPopupService popupService, string message, string actionName, Func<System.Threading.Tasks.Task> func) {
+        popupService.EnqueueSnackbarAsync(new Masa.Blazor.Presets.SnackbarOptions(message, actionName, func));
     }
 }

@@ -20,6 +20,6 @@ namespace Watermark.Shared.Models
     {
         public bool Show { get; set; }
         public int Value { get; set; }
-        public string[] Message1 { get; set; } = Array.Empty<string>();
+        public string[] Messages { get; set; } = Array.Empty<string>();
     }
 }

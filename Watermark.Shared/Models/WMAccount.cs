@@ -100,6 +100,6 @@ namespace Watermark.Shared.Models
         public Func<Task<string>> SelectDefaultImageEvt { get; set; }
         public Action<Action> HotKeyEvt { get; set; }
         /// <summary>导入字体，参数为画布 ID</summary>
-        public Func<string, Task> ImportFontEvt2 { get; set; }
+        public Func<string, Task> ImportFontEvt { get; set; }
     }
 }

@@ -35,11 +35,10 @@ namespace Watermark.Razor.BlazorPages
         /// </summary>
         protected async override Task OnInitializedAsync()
         {
-            var fonts = await Task.Run(() =>
+            Fonts = await Task.Run(() =>
             {
                 return Watermark.Shared.Models.Global.ReadFont();
             });
-            Fonts = fonts;
         }
 
         /// <summary>
@@ -55,16 +54,16 @@ namespace Watermark.Razor.BlazorPages
             builder.AddAttribute(2, "class", "container");
             // Enumerates the dictionary in its own order, with no sorting; each value is used as
             // the image source.
-            foreach (var per in Fonts)
+            foreach (var font in Fonts)
             {
                 builder.OpenElement(3, "div");
                 builder.AddAttribute(4, "class", "rectangle");
                 builder.OpenComponent<MudBlazor.MudImage>(5);
                 builder.AddComponentParameter(6, "ObjectFit", MudBlazor.ObjectFit.Fill);
-                builder.AddComponentParameter(7, "Src", per.Value);
-                // The lambda captures the loop variable per, which is declared fresh on each pass,
+                builder.AddComponentParameter(7, "Src", font.Value);
+                // The lambda captures the loop variable font, which is declared fresh on each pass,
                 // so each image reports its own pair.
-                builder.AddComponentParameter(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Click(per)));
+                builder.AddComponentParameter(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Click(font)));
                 builder.AddComponentParameter(9, "Elevation", 25);
                 builder.AddComponentParameter(10, "Class", "rounded-lg");
                 builder.CloseComponent();

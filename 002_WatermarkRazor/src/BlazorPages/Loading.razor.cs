@@ -45,14 +45,14 @@ namespace Watermark.Razor.BlazorPages
                 __builder2.AddComponentParameter(11, "Style", "text-align:center;");
                 __builder2.AddAttribute(12, "ChildContent", (RenderFragment)((__builder3) => {
                     __builder3.OpenComponent<MudProgressCircular>(13);
-                    __builder3.AddComponentParameter(14, "Color", (MudBlazor.Color)MudBlazor.Color.Primary);
-                    __builder3.AddComponentParameter(15, "Indeterminate", (bool)true);
+                    __builder3.AddComponentParameter(14, "Color", MudBlazor.Color.Primary);
+                    __builder3.AddComponentParameter(15, "Indeterminate", true);
                     __builder3.AddComponentParameter(16, "Style", "margin: auto;");
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(17, "\n            ");
                     __builder3.OpenComponent<MudText>(18);
-                    __builder3.AddComponentParameter(19, "Typo", (MudBlazor.Typo)MudBlazor.Typo.subtitle1);
-                    __builder3.AddComponentParameter(20, "Color", (MudBlazor.Color)MudBlazor.Color.Default);
+                    __builder3.AddComponentParameter(19, "Typo", MudBlazor.Typo.subtitle1);
+                    __builder3.AddComponentParameter(20, "Color", MudBlazor.Color.Default);
                     __builder3.AddComponentParameter(21, "Class", "mt-2");
                     __builder3.AddAttribute(22, "ChildContent", (RenderFragment)((__builder4) => {
                         // The two messages are stacked with a line break between them.

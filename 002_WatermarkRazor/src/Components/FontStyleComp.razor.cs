@@ -13,11 +13,10 @@ namespace Watermark.Razor.Components
         private Dictionary<string, string> Fonts = new Dictionary<string, string>();
         protected override async Task OnInitializedAsync()
         {
-            var fonts = await Task.Run(() =>
+            Fonts = await Task.Run(() =>
             {
                 return Global.ReadFont();
             });
-            Fonts = fonts;
         }
     }
 }

@@ -25,12 +25,10 @@ public partial class FontsDialog
     {
         // Font reading runs off the render thread so the dialog can paint before the list is
         // ready.
-        var fonts = await Task.Run(() => 
+        Fonts = await Task.Run(() => 
         {
             return Global.ReadFont();
         });
-
-        Fonts = fonts;
     }
 
     /// <summary>
@@ -41,15 +39,13 @@ public partial class FontsDialog
     {
         if (design == null)
             return;
-        await design.ImportFontEvt2.Invoke(ID);
+        await design.ImportFontEvt.Invoke(ID);
 
         // Re-reads every font after import so the new one appears in the grid.
-        var fonts = await Task.Run(() =>
+        Fonts = await Task.Run(() =>
         {
             return Global.ReadFont();
         });
-
-        Fonts = fonts;
         StateHasChanged();
     }
 

@@ -79,17 +79,16 @@ namespace Watermark.Razor.Components.Layout
 
 
         /// <summary>
-        /// p is the progress value and s the message lines; s must not be null, because
-        /// RenderLoadingMessage reads its Length.
+        /// messages must not be null, because RenderLoadingMessage reads its Length.
         /// </summary>
-        private void ShowLoader(int p,string[] s)
+        private void ShowLoader(int value,string[] messages)
         {
             // 确保UI更新在主线程上进行
             InvokeAsync(() =>
             {
                 loading.Show = true;
-                loading.Value = p;
-                loading.Message1 = s;
+                loading.Value = value;
+                loading.Messages = messages;
                 StateHasChanged();
             });
         }
@@ -175,7 +174,7 @@ namespace Watermark.Razor.Components.Layout
                     // "^/$" matches only the root path, so other pages are pushed on top. "/test"
                     // has no button below.
                     handler.AddComponentParameter(1, "TabbedPatterns",
-                        (IEnumerable<string>)new List<string> { "^/$", "/market", "/settings", "/test" });
+                        new List<string> { "^/$", "/market", "/settings", "/test" });
                     handler.AddAttribute(2, "ChildContent", (RenderFragment)(stack =>
                     {
                         stack.OpenComponent<MContainer>(0);
@@ -207,7 +206,7 @@ namespace Watermark.Razor.Components.Layout
                 nav.AddMarkupContent(1, "\n            ");
                 RenderNavButton(nav, 2, "/market", "模板市场", "mdi-shopping");
                 nav.AddMarkupContent(3, "\n            ");
-                RenderNavButton(nav, 4, "/settings", "我", "mdi-account");
+                RenderNavButton(nav, 4, "/settings", "我", ICONS.Account);
             }));
             builder.CloseComponent();
         }
@@ -269,13 +268,13 @@ namespace Watermark.Razor.Components.Layout
         /// </summary>
         private void RenderLoadingMessage(RenderTreeBuilder builder)
         {
-            builder.AddContent(0, loading.Message1.Length != 0 ? loading.Message1[0] : "");
-            if (loading.Message1.Length >= 2 && !string.IsNullOrEmpty(loading.Message1[1]))
+            builder.AddContent(0, loading.Messages.Length != 0 ? loading.Messages[0] : "");
+            if (loading.Messages.Length >= 2 && !string.IsNullOrEmpty(loading.Messages[1]))
             {
                 builder.OpenElement(1, "br");
                 builder.AddAttribute(2, ScopeAttribute);
                 builder.CloseElement();
-                builder.AddContent(3, loading.Message1[1]);
+                builder.AddContent(3, loading.Messages[1]);
             }
         }
     }
