@@ -86,12 +86,12 @@ namespace Watermark.Shared.Models
             return null;
         }
 
-        static readonly string[] radioes = ["1:1", "16:9", "9:16", "3:2", "2:3", "4:3", "3:4", "21:9", "18:9", "1.85:1", "2.39:1"];
+        static readonly string[] ratios = ["1:1", "16:9", "9:16", "3:2", "2:3", "4:3", "3:4", "21:9", "18:9", "1.85:1", "2.39:1"];
 
         /// <summary>
         /// 每个预设比例 -> 小预览图（该比例的矩形和文字）的 data URL
         /// </summary>
-        public static Dictionary<string, string> GetRadio() => radioes.ToDictionary(r => r, r =>
+        public static Dictionary<string, string> GetRatio() => ratios.ToDictionary(r => r, r =>
         {
             var wh = r.Split(':').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             float sc = 80 / Math.Max(wh[0], wh[1]);

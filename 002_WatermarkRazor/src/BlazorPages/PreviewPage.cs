@@ -71,7 +71,7 @@ public partial class PreviewPage : PStackPageBase
     // 设置面板
     private bool showSetting = false;
     // 水印内容设置面板
-    private bool showRadio = false;
+    private bool showRatio = false;
     // 控件设置面板
     private bool showControlSetting = false;
     // 画布设置面板
@@ -85,9 +85,9 @@ public partial class PreviewPage : PStackPageBase
     private ConcurrentDictionary<string, string> ImagesBase64 = new();
 
     // 预设比例
-    private List<string> radioes = new List<string>() { "1:1", "16:9", "9:16", "3:2", "2:3", "4:3", "3:4", "21:9", "18:9", "1.85:1", "2.39:1" };
+    private List<string> ratios = new List<string>() { "1:1", "16:9", "9:16", "3:2", "2:3", "4:3", "3:4", "21:9", "18:9", "1.85:1", "2.39:1" };
 
-    private Dictionary<string, string> RadioBase64 = new();
+    private Dictionary<string, string> RatioBase64 = new();
     // 当前选择的容器
     private WMContainer SelectedContainer;
     // 当前选择的控件所在容器的层级（从一级开始，二级，三级）
@@ -111,7 +111,7 @@ public partial class PreviewPage : PStackPageBase
     /// Setting the index switches the current image and re-renders it. The index must fall within
     /// Images.
     /// </summary>
-    public int SelecetedIndex
+    public int SelectedIndex
     {
         get => selectedIndex;
         set
@@ -139,7 +139,7 @@ public partial class PreviewPage : PStackPageBase
             CurrentTemplateCanvas = cvs;
 
             await InitImages(names, templateId);
-            RadioBase64 = Global.GetRadio();
+            RatioBase64 = Global.GetRatio();
             await InitLogoCacheDic();
             // The first top-level container is selected by default, or null when the canvas has no
             // children.
@@ -169,10 +169,8 @@ public partial class PreviewPage : PStackPageBase
         }
         if (CurrentTemplateCanvas.CanvasType == CanvasType.Standard)
         {
-            foreach (var f in fileNames)
+            foreach (var fullPath in fileNames)
             {
-                string fullPath = f;
-
                 var img = new WMTemplateList();
 
                 // Each photo gets its own copy of the template, made by serializing and reading it
@@ -202,18 +200,18 @@ public partial class PreviewPage : PStackPageBase
             // default metadata and each container holding a photo gets that photo's own Exif.
             var exifDic = new Dictionary<string, Dictionary<string, string>>();
             exifDic[CurrentTemplateCanvas.ID] = ExifHelper.DefaultMeta;
-            int containerCot = 0;
+            int photoIndex = 0;
             foreach (var c in CurrentTemplateCanvas.Children)
             {
                 // Photos are handed out to containers in order, and fixed-image containers are
                 // skipped without using up a photo. Once the photos run out, the remaining
                 // containers keep their template paths.
-                if (containerCot <= fileNames.Count() - 1)
+                if (photoIndex <= fileNames.Count() - 1)
                 {
                     if (c.ContainerProperties.FixImage)
                         continue;
-                    c.Path = fileNames.Skip(containerCot).Take(1).First();
-                    containerCot += 1;
+                    c.Path = fileNames.Skip(photoIndex).Take(1).First();
+                    photoIndex += 1;
                     exifDic[c.ID] = await ExifHelper.ReadImageAsync(c.Path);
                 }
             }
@@ -224,8 +222,8 @@ public partial class PreviewPage : PStackPageBase
             // A multi-image canvas still goes through the list UI as a single entry.
             Images = new List<WMTemplateList>(1) { CurrentImage };
         }
-        var b64 = await helper.GenerationAsync(CurrentImage.Canvas, preview: true);
-        CurrentImage.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", b64);
+        var bytes = await helper.GenerationAsync(CurrentImage.Canvas, preview: true);
+        CurrentImage.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
     }
 
     private async void OpenExifDialog(WMText mText)
@@ -243,9 +241,9 @@ public partial class PreviewPage : PStackPageBase
         var result = await dialog.Result;
         if (!result.Canceled)
         {
-            var nMText = (WMText)result.Data;
-            mText.Exifs = nMText.Exifs;
-            mText.BindedContainerId = nMText.BindedContainerId;
+            var editedText = (WMText)result.Data;
+            mText.Exifs = editedText.Exifs;
+            mText.BindedContainerId = editedText.BindedContainerId;
             RefreshEditImage();
             StateHasChanged();
         }
@@ -278,7 +276,7 @@ public partial class PreviewPage : PStackPageBase
         parameters.Add(x => x.Exifs, ExifHelper.ReadAllExif(exifs));
         var options = new DialogOptions { NoHeader = true, MaxWidth = MaxWidth.ExtraLarge };
         var dialog = DialogService.Show<ExifInfo>("", parameters, options);
-        var result = await dialog.Result;
+        await dialog.Result;
     }
 
     // 刷新预览图
@@ -292,15 +290,15 @@ public partial class PreviewPage : PStackPageBase
             // copied onto it before rendering. This is why edits apply to every photo.
             CurrentTemplateCanvas.Exif = CurrentImage.Canvas.Exif;
             CurrentTemplateCanvas.Path = CurrentImage.Path;
-            var b64 = await helper.GenerationAsync(CurrentTemplateCanvas, preview: true);
+            var bytes = await helper.GenerationAsync(CurrentTemplateCanvas, preview: true);
             // The old object URL is revoked before it is replaced, so the browser drops the
             // earlier preview blob instead of holding onto it.
             if (!string.IsNullOrEmpty(CurrentImage.Src))
                 await Global.RevokeUrl(JSRuntime, CurrentImage.Src);
-            CurrentImage.Src = await Global.Byte2Url(JSRuntime, b64);
+            CurrentImage.Src = await Global.Byte2Url(JSRuntime, bytes);
             // Along with GC.Collect below, the rendered byte buffer is released right away,
             // because full-size previews are large.
-            b64 = null;
+            bytes = null;
         }
         catch (Exception e)
         {
@@ -316,7 +314,7 @@ public partial class PreviewPage : PStackPageBase
 
     #region 底部按钮
 
-    private void CloseDrawerClick()
+    private void GoBackClick()
     {
         ClientInstance.Haptic();
         NavController.Pop();
@@ -332,21 +330,21 @@ public partial class PreviewPage : PStackPageBase
             // The loader stays up through the loop; it is hidden on success and in the catch below.
             loadingService.Show(0);
             StateHasChanged();
-            int cot = 1;
+            int number = 1;
             foreach (var item in Images)
             {
-                loadingService.Show(0, "导出中", $"共{Images.Count}张，目前第{cot++}张");
+                loadingService.Show(0, "导出中", $"共{Images.Count}张，目前第{number++}张");
                 // Each export renders from a fresh copy of the template made by serializing and
                 // reading it back, so setting Path and Exif for one image never touches the shared
                 // template or the other images.
                 var currentCanvas = Global.ReadConfig(Global.CanvasSerialize(CurrentTemplateCanvas));
                 currentCanvas.Path = item.Path;
                 currentCanvas.Exif = item.Canvas.Exif;
-                var b64 = await helper.GenerationAsync(currentCanvas, preview: false);
+                var bytes = await helper.GenerationAsync(currentCanvas, preview: false);
                 // The file name comes from the canvas path, so a null path falls back to a random
                 // GUID instead of leaving the saved file without a name.
                 var name = Path.GetFileNameWithoutExtension(item.Canvas.Path) ?? Guid.NewGuid().ToString();
-                ClientInstance.Save(b64, name);
+                ClientInstance.Save(bytes, name);
                 StateHasChanged();
             }
             loadingService.Hide();
@@ -393,9 +391,9 @@ public partial class PreviewPage : PStackPageBase
                 {
                     container.Controls.ForEach(z =>
                     {
-                        if (z is WMLogo zgg)
+                        if (z is WMLogo nestedLogo)
                         {
-                            Global.ImageFile2Base64(dic, folder + zgg.Path, zgg.ID);
+                            Global.ImageFile2Base64(dic, folder + nestedLogo.Path, nestedLogo.ID);
                         }
                     });
                 }
@@ -446,10 +444,10 @@ public partial class PreviewPage : PStackPageBase
         // unit, so height is 375 * 9 = 3375; "1.85:1" gives 6000 / 1.85 * 1 = 3243 after
         // truncation. A "0" width part divides to infinity and a value without ":" throws on
         // wh[1].
-        var newWidth = 6000 / x;
+        var unit = 6000 / x;
 
         CurrentTemplateCanvas.CustomWidth = 6000;
-        CurrentTemplateCanvas.CustomHeight = (int)(newWidth * y);
+        CurrentTemplateCanvas.CustomHeight = (int)(unit * y);
         StateHasChanged();
     }
 
@@ -457,7 +455,7 @@ public partial class PreviewPage : PStackPageBase
     private void OpenCanvas()
     {
         ClientInstance.Haptic();
-        showRadio = false;
+        showRatio = false;
         showCanvas = true;
         showControlSetting = false;
         ShowSetting = true;
@@ -467,7 +465,7 @@ public partial class PreviewPage : PStackPageBase
     private void OpenControlSetting(IWMControl control)
     {
         ClientInstance.Haptic();
-        showRadio = false;
+        showRatio = false;
         showControlSetting = true;
         SelectedControl = control;
         ShowSetting = true;
@@ -506,24 +504,24 @@ public partial class PreviewPage : PStackPageBase
         openSave = true;
     }
 
-    private void OpenRadio()
+    private void OpenRatio()
     {
         ClientInstance.Haptic();
         ShowSetting = true;
-        showRadio = true;
+        showRatio = true;
         showControlSetting = false;
 
 
     }
 
-    private void SelectContainer(WMContainer i, int lv)
+    private void SelectContainer(WMContainer container, int level)
     {
         ClientInstance.Haptic();
-        SelectedContainer = i;
-        ContainerLevel = lv;
+        SelectedContainer = container;
+        ContainerLevel = level;
     }
 
-    private void ValueChanged2(string v)
+    private void LengthWidthRatioChanged(string v)
     {
         CurrentTemplateCanvas.LengthWidthRatio = v;
         var wh = v.Split(":");
@@ -531,10 +529,10 @@ public partial class PreviewPage : PStackPageBase
         double y = Convert.ToDouble(wh[1]);
         // Same 6000-wide sizing as SetLengthWidthRatio, but with no haptic feedback and no
         // re-render, so the caller has to refresh the view.
-        var newWidth = 6000 / x;
+        var unit = 6000 / x;
 
         CurrentTemplateCanvas.CustomWidth = 6000;
-        CurrentTemplateCanvas.CustomHeight = (int)(newWidth * y);
+        CurrentTemplateCanvas.CustomHeight = (int)(unit * y);
     }
 
     #endregion
@@ -545,7 +543,6 @@ public partial class PreviewPage : PStackPageBase
         var filepath = await ClientInstance.PickAsync();
         if (filepath != null)
         {
-            string fullPath = filepath;
             string folder = Global.AppPath.TemplatesFolder + CurrentTemplateCanvas.ID;
             if (!Directory.Exists(folder))
             {
@@ -553,7 +550,7 @@ public partial class PreviewPage : PStackPageBase
             }
             // This check comes after the folder is created, so an empty pick still leaves the
             // template folder behind.
-            if (string.IsNullOrEmpty(fullPath))
+            if (string.IsNullOrEmpty(filepath))
             {
                 return;
             }
@@ -561,7 +558,7 @@ public partial class PreviewPage : PStackPageBase
             string toPath = folder + Path.DirectorySeparatorChar + "default.jpg";
             // The picked photo is written as this template's default.jpg, which is the same file
             // InitLogoCacheDic loads under the "default" key.
-            Global.WriteThumbnailImage(SKBitmap.Decode(fullPath), toPath);
+            Global.WriteThumbnailImage(SKBitmap.Decode(filepath), toPath);
             Global.ImageFile2Base64(dic, toPath, "default");
             ImagesBase64["default"] = await JSRuntime.InvokeAsync<string>("byteToUrl", dic.First().Value);
             StateHasChanged();

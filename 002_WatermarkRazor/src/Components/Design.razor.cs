@@ -264,7 +264,7 @@ namespace Watermark.Razor.Components
         /// <summary>
         /// Aspect ratios listed as width:height, e.g. "16:9" is 16 units wide for 9 high.
         /// </summary>
-        List<string> Radioes
+        List<string> Ratios
            = new List<string>() {
                "1:1",
             "16:9",

@@ -292,10 +292,10 @@ namespace Watermark.Razor.Components
                             card.OpenComponent<MSelect<string, string, string>>(169);
                             card.AddComponentParameter(170, "Value", canvas.LengthWidthRatio);
                             card.AddComponentParameter(171, "Dense", true);
-                            card.AddComponentParameter(172, "Items", Radioes);
+                            card.AddComponentParameter(172, "Items", Ratios);
                             card.AddComponentParameter(173, "ItemText", new Func<string, string>(e => e));
                             card.AddComponentParameter(174, "ItemValue", new Func<string, string>(e => e));
-                            card.AddComponentParameter(175, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(ValueChanged2)));
+                            card.AddComponentParameter(175, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(LengthWidthRatioChanged)));
                             card.CloseComponent();
 
                             card.OpenComponent<SliderInput<int>>(176);
@@ -337,9 +337,9 @@ namespace Watermark.Razor.Components
                     {
                         // This picker writes only LengthWidthRatio and leaves CustomWidth and
                         // CustomHeight alone. The puzzle picker binds the same property but routes
-                        // through ValueChanged2, which also resizes the canvas.
+                        // through LengthWidthRatioChanged, which also resizes the canvas.
                         frame.OpenComponent<MSelect<string, string, string>>(200);
-                        frame.AddComponentParameter(201, "Items", Radioes);
+                        frame.AddComponentParameter(201, "Items", Ratios);
                         frame.AddComponentParameter(202, "ItemText", new Func<string, string>(e => e));
                         frame.AddComponentParameter(203, "ItemValue", new Func<string, string>(u => u));
                         frame.AddComponentParameter(204, "Dense", true);
@@ -574,10 +574,10 @@ namespace Watermark.Razor.Components
         IJSRuntime JSRuntime { get; set; }
 
         /// <summary>
-        /// Each entry must have the form "number:number", because ValueChanged2 splits it on the
-        /// colon.
+        /// Each entry must have the form "number:number", because LengthWidthRatioChanged splits it
+        /// on the colon.
         /// </summary>
-        List<string> Radioes = new() { "16:9", "9:16", "1:1", "4:3", "3:4", "2:1", "1:2", "3:2", "2:3" };
+        List<string> Ratios = new() { "16:9", "9:16", "1:1", "4:3", "3:4", "2:1", "1:2", "3:2", "2:3" };
 
         /// <summary>
         /// Lets the host pick a new base image, stores its thumbnail as default.jpg in the template
@@ -705,7 +705,7 @@ namespace Watermark.Razor.Components
         /// CustomWidth and CustomHeight, so any hand-set size is lost whenever the ratio changes.
         /// An empty value only clears the ratio and keeps the size.
         /// </summary>
-        void ValueChanged2(string v)
+        void LengthWidthRatioChanged(string v)
         {
             canvas!.LengthWidthRatio = v;
             if (string.IsNullOrEmpty(v)) return;
@@ -714,11 +714,11 @@ namespace Watermark.Razor.Components
             var height = Convert.ToDouble(splits[1]);
 
             // Scales the ratio to a fixed width of 6000 px and derives the height from it. For
-            // "4:3": w2h = 6000 / 4 = 1500, so the width is 6000 and the height is 1500 × 3 =
+            // "4:3": unit = 6000 / 4 = 1500, so the width is 6000 and the height is 1500 × 3 =
             // 4500. For "16:9": 375 × 9 = 3375. The int cast truncates any fractional height.
-            var w2h = 6000 / width;
+            var unit = 6000 / width;
             canvas!.CustomWidth = 6000;
-            canvas!.CustomHeight = (int)(w2h * height);
+            canvas!.CustomHeight = (int)(unit * height);
         }
 
         /// <summary>
