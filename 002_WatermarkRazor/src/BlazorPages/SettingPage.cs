@@ -17,7 +17,7 @@ namespace Watermark.Razor.BlazorPages;
 public class SettingPage : PStackPageBase, IDisposable
 {
     private bool openVip = false;
-    private bool checkUpdate = false;
+    private bool updateAvailable = false;
     private int DownLoadProgress = 0;
     private bool updating = false;
     private bool openLogoDialog = false;
@@ -204,7 +204,7 @@ public class SettingPage : PStackPageBase, IDisposable
                     // Shows the installed version. The chip after it appears only when the update
                     // check at start-up returned true.
                     __builder4.AddContent(81, "当前版本" + ClientInstance.GetVersion().ToString());
-                    if (checkUpdate)
+                    if (updateAvailable)
                     {
                         __builder4.OpenComponent<MChip>(82);
                         __builder4.AddComponentParameter(83, "Small", true);
@@ -341,7 +341,7 @@ public class SettingPage : PStackPageBase, IDisposable
                 __builder3.OpenComponent<VipDialog>(152);
                 // Any image touch inside the membership dialog closes the sheet, whatever the flag
                 // value is.
-                __builder3.AddComponentParameter(153, "OnImageTouched", EventCallback.Factory.Create<bool>(this, new Action<bool>(OnImageTouched)));
+                __builder3.AddComponentParameter(153, "OnImageTouched", EventCallback.Factory.Create<bool>(this, OnImageTouched));
                 __builder3.CloseComponent();
             }));
             __builder2.CloseComponent();
@@ -420,35 +420,35 @@ public class SettingPage : PStackPageBase, IDisposable
 
         // Runs once when the page is created. A positive result marks the version row with a "new"
         // chip and opens the update overlay straight away.
-        checkUpdate = await ClientInstance.CheckUpdate("WatermarkAndroid");
-        if (checkUpdate)
+        updateAvailable = await ClientInstance.CheckUpdate("WatermarkAndroid");
+        if (updateAvailable)
         {
             showUpdateOverlay = true;
         }
 
         // Subscribed once per page instance and removed in Dispose. It runs whenever any page pushed from here is popped.
-        NavController.PageClosed += pageClosed = new EventHandler<Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs>((object e, Masa.Blazor.Presets.PageStack.NavController.PageStackPageClosedEventArgs v) =>
+        NavController.PageClosed += pageClosed = (sender, args) =>
         {
             // Restores the white bar colour on every close. OpenSettings sets a grey colour while
             // the app settings page is open.
             ClientInstance.SetColor("#FFFFFF");
             // After the login or sign-up page closes, the session is reloaded so the profile card
             // can change from the sign-in buttons to the user's details.
-            if (v.RelativeUri == "/login")
+            if (args.RelativeUri == "/login")
             {
                 ClientInstance.ReLogin();
             }
-            else if (v.RelativeUri == "/appsetting")
+            else if (args.RelativeUri == "/appsetting")
             {
                 StateHasChanged();
             }
-            else if (v.RelativeUri == "/signup/0")
+            else if (args.RelativeUri == "/signup/0")
             {
                 ClientInstance.ReLogin();
             }
             // Re-renders after every close, so changes made on the closed page show up here.
             StateHasChanged();
-        });
+        };
 
 
     }
@@ -461,7 +461,7 @@ public class SettingPage : PStackPageBase, IDisposable
         ClientInstance.Haptic();
         // Ignores the tap when no update was found or while a download is running.
         // Without this, the same download could start a second time.
-        if (!checkUpdate || updating)
+        if (!updateAvailable || updating)
         {
             return;
         }
@@ -499,9 +499,9 @@ public class SettingPage : PStackPageBase, IDisposable
     /// <summary>
     /// Shows the success message only after the text has been written to the clipboard.
     /// </summary>
-    private async void CopyClipboard(string uri)
+    private async void CopyClipboard(string text)
     {
-        await ClientInstance.SetTextAsync(uri);
+        await ClientInstance.SetTextAsync(text);
         Common.ShowMsg(PopupService, "已复制到剪贴板", AlertTypes.Success);
     }
     /// <summary>

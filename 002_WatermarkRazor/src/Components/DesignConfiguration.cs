@@ -34,7 +34,7 @@ namespace Watermark.Razor.Components
             // tab holds the selected tab's text. MTabsItems below switches on the same value, so
             // each MTabItem Value must match an entry in tabs exactly.
             builder.AddComponentParameter(5, "Value", tab);
-            builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<StringNumber>(this, new Action<StringNumber>(v => tab = v)));
+            builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<StringNumber>(this, v => tab = v));
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(tabsBuilder =>
             {
                 foreach (var sub in tabs)
@@ -89,13 +89,13 @@ namespace Watermark.Razor.Components
                         card.OpenComponent<InputField>(35);
                         card.AddComponentParameter(36, "Name", "模板名称");
                         card.AddComponentParameter(37, "Value", canvas.Name);
-                        card.AddComponentParameter(38, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => canvas.Name = v)));
+                        card.AddComponentParameter(38, "ValueChanged", EventCallback.Factory.Create<string>(this, v => canvas.Name = v));
                         card.CloseComponent();
 
                         card.OpenComponent<ColorPicker>(39);
                         card.AddComponentParameter(40, "Name", "背景颜色");
                         card.AddComponentParameter(41, "Color", canvas.BackgroundColor);
-                        card.AddComponentParameter(42, "ColorChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => canvas.BackgroundColor = v)));
+                        card.AddComponentParameter(42, "ColorChanged", EventCallback.Factory.Create<string>(this, v => canvas.BackgroundColor = v));
                         card.CloseComponent();
 
                         card.OpenComponent<MRadioGroup<CanvasType>>(43);
@@ -103,7 +103,7 @@ namespace Watermark.Razor.Components
                         // depends on.
                         card.AddComponentParameter(44, "Mandatory", true);
                         card.AddComponentParameter(45, "Value", canvas.CanvasType);
-                        card.AddComponentParameter(46, "ValueChanged", EventCallback.Factory.Create<CanvasType>(this, new Action<CanvasType>(v => canvas.CanvasType = v)));
+                        card.AddComponentParameter(46, "ValueChanged", EventCallback.Factory.Create<CanvasType>(this, v => canvas.CanvasType = v));
                         card.AddComponentParameter(47, "ValueExpression", (Expression<Func<CanvasType>>)(() => canvas.CanvasType));
                         card.AddAttribute(48, "ChildContent", (RenderFragment)(radios =>
                         {
@@ -129,7 +129,7 @@ namespace Watermark.Razor.Components
                             // The panel's expanded state is stored on the model, so opening or
                             // closing it toggles the setting itself.
                             card.AddComponentParameter(58, "Expanded", canvas.ImageProperties.Show);
-                            card.AddComponentParameter(59, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.ImageProperties.Show = v)));
+                            card.AddComponentParameter(59, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.ImageProperties.Show = v));
                             card.AddAttribute(60, "ChildContent", (RenderFragment)(panel =>
                             {
                                 panel.OpenComponent<ImageSelect>(61);
@@ -139,8 +139,8 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(65, "Simple", true);
                                 // Removes only the cached "default" preview. default.jpg in the
                                 // template folder is not touched here.
-                                panel.AddComponentParameter(66, "Delete", EventCallback.Factory.Create(this, new Action(() => ImagesBase64.Remove("default", out _))));
-                                panel.AddComponentParameter(67, "SelectDefaultImage", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(SelectDefaultImage)));
+                                panel.AddComponentParameter(66, "Delete", EventCallback.Factory.Create(this, () => ImagesBase64.Remove("default", out _)));
+                                panel.AddComponentParameter(67, "SelectDefaultImage", EventCallback.Factory.Create<MouseEventArgs>(this, SelectDefaultImage));
                                 panel.CloseComponent();
                             }));
                             card.CloseComponent();
@@ -156,28 +156,28 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(75, "Step", 1d);
                                 panel.AddComponentParameter(76, "Name", "上边距");
                                 panel.AddComponentParameter(77, "Value", canvas.BorderThickness.Top);
-                                panel.AddComponentParameter(78, "ValueChanged", EventCallback.Factory.Create<double>(this, new Action<double>(v => canvas.BorderThickness.Top = v)));
+                                panel.AddComponentParameter(78, "ValueChanged", EventCallback.Factory.Create<double>(this, v => canvas.BorderThickness.Top = v));
                                 panel.CloseComponent();
 
                                 panel.OpenComponent<SliderInput<double>>(79);
                                 panel.AddComponentParameter(80, "Step", 1d);
                                 panel.AddComponentParameter(81, "Name", "下边距");
                                 panel.AddComponentParameter(82, "Value", canvas.BorderThickness.Bottom);
-                                panel.AddComponentParameter(83, "ValueChanged", EventCallback.Factory.Create<double>(this, new Action<double>(v => canvas.BorderThickness.Bottom = v)));
+                                panel.AddComponentParameter(83, "ValueChanged", EventCallback.Factory.Create<double>(this, v => canvas.BorderThickness.Bottom = v));
                                 panel.CloseComponent();
 
                                 panel.OpenComponent<SliderInput<double>>(84);
                                 panel.AddComponentParameter(85, "Step", 1d);
                                 panel.AddComponentParameter(86, "Name", "左边距");
                                 panel.AddComponentParameter(87, "Value", canvas.BorderThickness.Left);
-                                panel.AddComponentParameter(88, "ValueChanged", EventCallback.Factory.Create<double>(this, new Action<double>(v => canvas.BorderThickness.Left = v)));
+                                panel.AddComponentParameter(88, "ValueChanged", EventCallback.Factory.Create<double>(this, v => canvas.BorderThickness.Left = v));
                                 panel.CloseComponent();
 
                                 panel.OpenComponent<SliderInput<double>>(89);
                                 panel.AddComponentParameter(90, "Step", 1d);
                                 panel.AddComponentParameter(91, "Name", "右边距");
                                 panel.AddComponentParameter(92, "Value", canvas.BorderThickness.Right);
-                                panel.AddComponentParameter(93, "ValueChanged", EventCallback.Factory.Create<double>(this, new Action<double>(v => canvas.BorderThickness.Right = v)));
+                                panel.AddComponentParameter(93, "ValueChanged", EventCallback.Factory.Create<double>(this, v => canvas.BorderThickness.Right = v));
                                 panel.CloseComponent();
                             }));
                             card.CloseComponent();
@@ -195,7 +195,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(103, "HideDetails", (StringBoolean)true);
                                 panel.AddComponentParameter(104, "Label", "上");
                                 panel.AddComponentParameter(105, "Value", canvas.BorderSameWidth.Top);
-                                panel.AddComponentParameter(106, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.BorderSameWidth.Top = v)));
+                                panel.AddComponentParameter(106, "ValueChanged", EventCallback.Factory.Create<bool>(this, v => canvas.BorderSameWidth.Top = v));
                                 panel.AddComponentParameter(107, "ValueExpression", (Expression<Func<bool>>)(() => canvas.BorderSameWidth.Top));
                                 panel.CloseComponent();
 
@@ -204,7 +204,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(110, "HideDetails", (StringBoolean)true);
                                 panel.AddComponentParameter(111, "Label", "下");
                                 panel.AddComponentParameter(112, "Value", canvas.BorderSameWidth.Bottom);
-                                panel.AddComponentParameter(113, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.BorderSameWidth.Bottom = v)));
+                                panel.AddComponentParameter(113, "ValueChanged", EventCallback.Factory.Create<bool>(this, v => canvas.BorderSameWidth.Bottom = v));
                                 panel.AddComponentParameter(114, "ValueExpression", (Expression<Func<bool>>)(() => canvas.BorderSameWidth.Bottom));
                                 panel.CloseComponent();
 
@@ -213,7 +213,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(117, "HideDetails", (StringBoolean)true);
                                 panel.AddComponentParameter(118, "Label", "左");
                                 panel.AddComponentParameter(119, "Value", canvas.BorderSameWidth.Left);
-                                panel.AddComponentParameter(120, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.BorderSameWidth.Left = v)));
+                                panel.AddComponentParameter(120, "ValueChanged", EventCallback.Factory.Create<bool>(this, v => canvas.BorderSameWidth.Left = v));
                                 panel.AddComponentParameter(121, "ValueExpression", (Expression<Func<bool>>)(() => canvas.BorderSameWidth.Left));
                                 panel.CloseComponent();
 
@@ -222,7 +222,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(124, "HideDetails", (StringBoolean)true);
                                 panel.AddComponentParameter(125, "Label", "右");
                                 panel.AddComponentParameter(126, "Value", canvas.BorderSameWidth.Right);
-                                panel.AddComponentParameter(127, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.BorderSameWidth.Right = v)));
+                                panel.AddComponentParameter(127, "ValueChanged", EventCallback.Factory.Create<bool>(this, v => canvas.BorderSameWidth.Right = v));
                                 panel.AddComponentParameter(128, "ValueExpression", (Expression<Func<bool>>)(() => canvas.BorderSameWidth.Right));
                                 panel.CloseComponent();
                             }));
@@ -234,13 +234,13 @@ namespace Watermark.Razor.Components
                             // Expanding this panel turns the shadow on, and collapsing it turns
                             // the shadow off.
                             card.AddComponentParameter(132, "Expanded", canvas.ImageProperties.EnableShadow);
-                            card.AddComponentParameter(133, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.ImageProperties.EnableShadow = v)));
+                            card.AddComponentParameter(133, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.ImageProperties.EnableShadow = v));
                             card.AddAttribute(134, "ChildContent", (RenderFragment)(panel =>
                             {
                                 panel.OpenComponent<ColorPicker>(135);
                                 panel.AddComponentParameter(136, "Name", "颜色");
                                 panel.AddComponentParameter(137, "Color", canvas.ImageProperties.ShadowColor);
-                                panel.AddComponentParameter(138, "ColorChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => canvas.ImageProperties.ShadowColor = v)));
+                                panel.AddComponentParameter(138, "ColorChanged", EventCallback.Factory.Create<string>(this, v => canvas.ImageProperties.ShadowColor = v));
                                 panel.CloseComponent();
 
                                 panel.OpenComponent<SliderInput<int>>(139);
@@ -248,7 +248,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(141, "Name", "深度");
                                 panel.AddComponentParameter(142, "Unit", "");
                                 panel.AddComponentParameter(143, "Value", canvas.ImageProperties.ShadowRange);
-                                panel.AddComponentParameter(144, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.ShadowRange = v)));
+                                panel.AddComponentParameter(144, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.ImageProperties.ShadowRange = v));
                                 panel.CloseComponent();
                             }));
                             card.CloseComponent();
@@ -257,7 +257,7 @@ namespace Watermark.Razor.Components
                             card.AddComponentParameter(146, "Desc", "圆角");
                             card.AddComponentParameter(147, "Class", "my-1");
                             card.AddComponentParameter(148, "Expanded", canvas.ImageProperties.EnableRadius);
-                            card.AddComponentParameter(149, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.ImageProperties.EnableRadius = v)));
+                            card.AddComponentParameter(149, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.ImageProperties.EnableRadius = v));
                             card.AddAttribute(150, "ChildContent", (RenderFragment)(panel =>
                             {
                                 panel.OpenComponent<SliderInput<int>>(151);
@@ -265,7 +265,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(153, "Name", "度数");
                                 panel.AddComponentParameter(154, "Unit", "");
                                 panel.AddComponentParameter(155, "Value", canvas.ImageProperties.CornerRadius);
-                                panel.AddComponentParameter(156, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.CornerRadius = v)));
+                                panel.AddComponentParameter(156, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.ImageProperties.CornerRadius = v));
                                 panel.CloseComponent();
                             }));
                             card.CloseComponent();
@@ -274,7 +274,7 @@ namespace Watermark.Razor.Components
                             card.AddComponentParameter(158, "Desc", "背景高斯模糊");
                             card.AddComponentParameter(159, "Class", "my-1");
                             card.AddComponentParameter(160, "Expanded", canvas.ImageProperties.EnableGaussianBlur);
-                            card.AddComponentParameter(161, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.ImageProperties.EnableGaussianBlur = v)));
+                            card.AddComponentParameter(161, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.ImageProperties.EnableGaussianBlur = v));
                             card.AddAttribute(162, "ChildContent", (RenderFragment)(panel =>
                             {
                                 panel.OpenComponent<SliderInput<int>>(163);
@@ -282,7 +282,7 @@ namespace Watermark.Razor.Components
                                 panel.AddComponentParameter(165, "Name", "深度");
                                 panel.AddComponentParameter(166, "Unit", "");
                                 panel.AddComponentParameter(167, "Value", canvas.ImageProperties.GaussianDeep);
-                                panel.AddComponentParameter(168, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.ImageProperties.GaussianDeep = v)));
+                                panel.AddComponentParameter(168, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.ImageProperties.GaussianDeep = v));
                                 panel.CloseComponent();
                             }));
                             card.CloseComponent();
@@ -295,7 +295,7 @@ namespace Watermark.Razor.Components
                             card.AddComponentParameter(172, "Items", Ratios);
                             card.AddComponentParameter(173, "ItemText", new Func<string, string>(e => e));
                             card.AddComponentParameter(174, "ItemValue", new Func<string, string>(e => e));
-                            card.AddComponentParameter(175, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(LengthWidthRatioChanged)));
+                            card.AddComponentParameter(175, "ValueChanged", EventCallback.Factory.Create<string>(this, LengthWidthRatioChanged));
                             card.CloseComponent();
 
                             card.OpenComponent<SliderInput<int>>(176);
@@ -303,7 +303,7 @@ namespace Watermark.Razor.Components
                             card.AddComponentParameter(178, "Name", "自定义宽度");
                             card.AddComponentParameter(179, "Unit", "px");
                             card.AddComponentParameter(180, "Value", canvas.CustomWidth);
-                            card.AddComponentParameter(181, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.CustomWidth = v)));
+                            card.AddComponentParameter(181, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.CustomWidth = v));
                             card.CloseComponent();
 
                             card.OpenComponent<SliderInput<int>>(182);
@@ -311,7 +311,7 @@ namespace Watermark.Razor.Components
                             card.AddComponentParameter(184, "Name", "自定义高度");
                             card.AddComponentParameter(185, "Unit", "px");
                             card.AddComponentParameter(186, "Value", canvas.CustomHeight);
-                            card.AddComponentParameter(187, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.CustomHeight = v)));
+                            card.AddComponentParameter(187, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.CustomHeight = v));
                             card.CloseComponent();
                         }
                     }));
@@ -332,7 +332,7 @@ namespace Watermark.Razor.Components
                     frameTab.AddComponentParameter(195, "Color", ICONS.Colors.Gray.Light1);
                     frameTab.AddComponentParameter(196, "Class", "ma-1 pa-1");
                     frameTab.AddComponentParameter(197, "Expanded", canvas.FrameProperties.Enabled);
-                    frameTab.AddComponentParameter(198, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.FrameProperties.Enabled = v)));
+                    frameTab.AddComponentParameter(198, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.FrameProperties.Enabled = v));
                     frameTab.AddAttribute(199, "ChildContent", (RenderFragment)(frame =>
                     {
                         // This picker writes only LengthWidthRatio and leaves CustomWidth and
@@ -348,7 +348,7 @@ namespace Watermark.Razor.Components
                         frame.AddComponentParameter(207, "Label", "");
                         frame.AddComponentParameter(208, "Class", "ma-1");
                         frame.AddComponentParameter(209, "Value", canvas.LengthWidthRatio);
-                        frame.AddComponentParameter(210, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => canvas.LengthWidthRatio = v)));
+                        frame.AddComponentParameter(210, "ValueChanged", EventCallback.Factory.Create<string>(this, v => canvas.LengthWidthRatio = v));
                         frame.AddComponentParameter(211, "ValueExpression", (Expression<Func<string>>)(() => canvas.LengthWidthRatio));
                         frame.CloseComponent();
 
@@ -357,20 +357,20 @@ namespace Watermark.Razor.Components
                         frame.AddComponentParameter(214, "Name", "内边距");
                         frame.AddComponentParameter(215, "Unit", "%");
                         frame.AddComponentParameter(216, "Value", canvas.FrameProperties.BorderPadding);
-                        frame.AddComponentParameter(217, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.BorderPadding = v)));
+                        frame.AddComponentParameter(217, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.FrameProperties.BorderPadding = v));
                         frame.CloseComponent();
 
                         frame.OpenComponent<ExpandPanel>(218);
                         frame.AddComponentParameter(219, "Desc", "阴影");
                         frame.AddComponentParameter(220, "Class", "my-1");
                         frame.AddComponentParameter(221, "Expanded", canvas.FrameProperties.EnableShadow);
-                        frame.AddComponentParameter(222, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.FrameProperties.EnableShadow = v)));
+                        frame.AddComponentParameter(222, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.FrameProperties.EnableShadow = v));
                         frame.AddAttribute(223, "ChildContent", (RenderFragment)(panel =>
                         {
                             panel.OpenComponent<ColorPicker>(224);
                             panel.AddComponentParameter(225, "Name", "颜色");
                             panel.AddComponentParameter(226, "Color", canvas.FrameProperties.ShadowColor);
-                            panel.AddComponentParameter(227, "ColorChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => canvas.FrameProperties.ShadowColor = v)));
+                            panel.AddComponentParameter(227, "ColorChanged", EventCallback.Factory.Create<string>(this, v => canvas.FrameProperties.ShadowColor = v));
                             panel.CloseComponent();
 
                             panel.OpenComponent<SliderInput<int>>(228);
@@ -378,7 +378,7 @@ namespace Watermark.Razor.Components
                             panel.AddComponentParameter(230, "Name", "深度");
                             panel.AddComponentParameter(231, "Unit", "");
                             panel.AddComponentParameter(232, "Value", canvas.FrameProperties.ShadowRange);
-                            panel.AddComponentParameter(233, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.ShadowRange = v)));
+                            panel.AddComponentParameter(233, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.FrameProperties.ShadowRange = v));
                             panel.CloseComponent();
                         }));
                         frame.CloseComponent();
@@ -387,7 +387,7 @@ namespace Watermark.Razor.Components
                         frame.AddComponentParameter(235, "Desc", "圆角");
                         frame.AddComponentParameter(236, "Class", "my-1");
                         frame.AddComponentParameter(237, "Expanded", canvas.FrameProperties.EnableRadius);
-                        frame.AddComponentParameter(238, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.FrameProperties.EnableRadius = v)));
+                        frame.AddComponentParameter(238, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.FrameProperties.EnableRadius = v));
                         frame.AddAttribute(239, "ChildContent", (RenderFragment)(panel =>
                         {
                             panel.OpenComponent<SliderInput<int>>(240);
@@ -395,7 +395,7 @@ namespace Watermark.Razor.Components
                             panel.AddComponentParameter(242, "Name", "度数");
                             panel.AddComponentParameter(243, "Unit", "");
                             panel.AddComponentParameter(244, "Value", canvas.FrameProperties.CornerRadius);
-                            panel.AddComponentParameter(245, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.CornerRadius = v)));
+                            panel.AddComponentParameter(245, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.FrameProperties.CornerRadius = v));
                             panel.CloseComponent();
                         }));
                         frame.CloseComponent();
@@ -404,7 +404,7 @@ namespace Watermark.Razor.Components
                         frame.AddComponentParameter(247, "Desc", "背景高斯模糊");
                         frame.AddComponentParameter(248, "Class", "my-1");
                         frame.AddComponentParameter(249, "Expanded", canvas.FrameProperties.EnableGaussianBlur);
-                        frame.AddComponentParameter(250, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.FrameProperties.EnableGaussianBlur = v)));
+                        frame.AddComponentParameter(250, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.FrameProperties.EnableGaussianBlur = v));
                         frame.AddAttribute(251, "ChildContent", (RenderFragment)(panel =>
                         {
                             panel.OpenComponent<SliderInput<int>>(252);
@@ -412,7 +412,7 @@ namespace Watermark.Razor.Components
                             panel.AddComponentParameter(254, "Name", "深度");
                             panel.AddComponentParameter(255, "Unit", "");
                             panel.AddComponentParameter(256, "Value", canvas.FrameProperties.GaussianDeep);
-                            panel.AddComponentParameter(257, "ValueChanged", EventCallback.Factory.Create<int>(this, new Action<int>(v => canvas.FrameProperties.GaussianDeep = v)));
+                            panel.AddComponentParameter(257, "ValueChanged", EventCallback.Factory.Create<int>(this, v => canvas.FrameProperties.GaussianDeep = v));
                             panel.CloseComponent();
                         }));
                         frame.CloseComponent();
@@ -422,7 +422,7 @@ namespace Watermark.Razor.Components
                         frame.AddComponentParameter(260, "Class", "my-1");
                         // This panel has no content. Its switch alone sets BeforeBkTransparent.
                         frame.AddComponentParameter(261, "Expanded", canvas.FrameProperties.BeforeBkTransparent);
-                        frame.AddComponentParameter(262, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => canvas.FrameProperties.BeforeBkTransparent = v)));
+                        frame.AddComponentParameter(262, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, v => canvas.FrameProperties.BeforeBkTransparent = v));
                         frame.CloseComponent();
                     }));
                     frameTab.CloseComponent();
@@ -443,8 +443,8 @@ namespace Watermark.Razor.Components
                     layers.OpenComponent<DesignConfigurationLayers>(268);
                     layers.AddComponentParameter(269, "canvas", canvas);
                     layers.AddComponentParameter(270, "ImagesBase64", ImagesBase64);
-                    layers.AddComponentParameter(271, "RemoveImageEvt", EventCallback.Factory.Create<Watermark.Shared.Models.WMContainer>(this, new Action<Watermark.Shared.Models.WMContainer>(RemoveImage)));
-                    layers.AddComponentParameter(272, "SelectImageEvt", EventCallback.Factory.Create<Watermark.Shared.Models.IWMControl>(this, new Action<Watermark.Shared.Models.IWMControl>(SelectImage)));
+                    layers.AddComponentParameter(271, "RemoveImageEvt", EventCallback.Factory.Create<Watermark.Shared.Models.WMContainer>(this, RemoveImage));
+                    layers.AddComponentParameter(272, "SelectImageEvt", EventCallback.Factory.Create<Watermark.Shared.Models.IWMControl>(this, SelectImage));
                     layers.CloseComponent();
                 }));
                 items.CloseComponent();
@@ -457,7 +457,7 @@ namespace Watermark.Razor.Components
             builder.OpenComponent<MDialog>(273);
             builder.AddComponentParameter(274, "ContentStyle", "height: 90%;overflow:hidden;scrollbar-width: none;border: 15px solid #fff;");
             builder.AddComponentParameter(275, "Value", showLogoStore);
-            builder.AddComponentParameter(276, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(v => showLogoStore = v)));
+            builder.AddComponentParameter(276, "ValueChanged", EventCallback.Factory.Create<bool>(this, v => showLogoStore = v));
             builder.AddAttribute(277, "ChildContent", (RenderFragment)(dialog =>
             {
                 // The dialog content is built only while the dialog is shown, so LogoDialogContent
@@ -465,7 +465,7 @@ namespace Watermark.Razor.Components
                 if (showLogoStore)
                 {
                     dialog.OpenComponent<LogoDialogContent>(278);
-                    dialog.AddComponentParameter(279, "OnClick", EventCallback.Factory.Create<KeyValuePair<string, string>>(this, new Action<KeyValuePair<string, string>>(e => SelectLogoCallback(e))));
+                    dialog.AddComponentParameter(279, "OnClick", EventCallback.Factory.Create<KeyValuePair<string, string>>(this, e => SelectLogoCallback(e)));
                     dialog.CloseComponent();
                 }
             }));

@@ -66,13 +66,13 @@ public class DragImagePanel : ComponentBase
     /// <summary>
     /// 点击图片
     /// </summary>
-    /// <param name="e"></param>
-    private void ClickImage(WMTemplateList e)
+    /// <param name="template"></param>
+    private void ClickImage(WMTemplateList template)
     {
         // With no parent callback bound, a click does nothing.
         if (ClickImageEvt.HasDelegate)
         {
-            ClickImageEvt.InvokeAsync(e);
+            ClickImageEvt.InvokeAsync(template);
 
         }
     }

@@ -53,7 +53,7 @@ public partial class ExportDialog
     /// Resolution keys are strings bound to Global.Resolution; "default" keeps the source size,
     /// "1080" and "2160" are target heights.
     /// </summary>
-    List<KeyValuePair<string, string>> ex = new List<KeyValuePair<string, string>> {  new KeyValuePair<string, string>("default", "原图"),new KeyValuePair<string, string>("1080", "1080P"),new KeyValuePair<string, string>("2160", "4K") };
+    List<KeyValuePair<string, string>> resolutions = new List<KeyValuePair<string, string>> {  new KeyValuePair<string, string>("default", "原图"),new KeyValuePair<string, string>("1080", "1080P"),new KeyValuePair<string, string>("2160", "4K") };
     /// <summary>
     /// Quality values bound to Global.Quality: 100 keeps the source, 85 and 70 are lower settings.
     /// </summary>

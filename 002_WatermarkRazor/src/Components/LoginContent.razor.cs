@@ -34,12 +34,12 @@ namespace Watermark.Razor.Components
                 return;
             }
             APIHelper helper = new APIHelper();
-            var re = await helper.LoginIn(UserName, Password, false);
+            var result = await helper.LoginIn(UserName, Password, false);
             string message = "";
             AlertTypes severity = AlertTypes.Success;
-            if (re.success)
+            if (result.success)
             {
-                Global.CurrentUser = Global.SetUserInfo(re.data.data);
+                Global.CurrentUser = Global.SetUserInfo(result.data.data);
                 message = "登录成功";
                 severity = AlertTypes.Success;
                 await Global.WriteAccount2LocalAsync(UserName, helper.GetMD5(Password));
@@ -49,7 +49,7 @@ namespace Watermark.Razor.Components
             else
             {
                 severity = AlertTypes.Error;
-                message = re.message?.content ?? re.data.Message;
+                message = result.message?.content ?? result.data.Message;
             }
             Common.ShowMsg(PopupService, message, severity);
             StateHasChanged();

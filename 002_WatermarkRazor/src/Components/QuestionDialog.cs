@@ -34,10 +34,7 @@ public class QuestionDialog: ComponentBase
         // builder parameter, which keeps writes going to the current component's content.
         builder.AddAttribute(4, "ChildContent", (RenderFragment)((builder2) => {
             builder2.OpenComponent<MudStack>(5);
-            // The cast to the nullable Justify matches the parameter's declared type. Parameters
-            // are set by name from boxed values, so a mismatched type fails at runtime rather than
-            // at compile time.
-            builder2.AddComponentParameter(6, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(6, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(7, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(8);
                 builder3.AddComponentParameter(9, "Typo", (Typo.subtitle1));
@@ -71,7 +68,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(20, "\n    ");
             builder2.OpenComponent<MudStack>(21);
-            builder2.AddComponentParameter(22, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(22, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(23, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(24);
                 builder3.AddComponentParameter(25, "Typo", (Typo.subtitle1));
@@ -97,7 +94,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(36, "\n    ");
             builder2.OpenComponent<MudStack>(37);
-            builder2.AddComponentParameter(38, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(38, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(39, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(40);
                 builder3.AddComponentParameter(41, "Typo", (Typo.subtitle1));
@@ -123,7 +120,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(52, "\n    ");
             builder2.OpenComponent<MudStack>(53);
-            builder2.AddComponentParameter(54, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(54, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(55, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(56);
                 builder3.AddComponentParameter(57, "Typo", (Typo.subtitle1));
@@ -149,7 +146,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(68, "\n    ");
             builder2.OpenComponent<MudStack>(69);
-            builder2.AddComponentParameter(70, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(70, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(71, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(72);
                 builder3.AddComponentParameter(73, "Typo", (Typo.subtitle1));
@@ -175,7 +172,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(84, "\n    ");
             builder2.OpenComponent<MudStack>(85);
-            builder2.AddComponentParameter(86, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(86, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(87, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(88);
                 builder3.AddComponentParameter(89, "Typo", (Typo.subtitle1));
@@ -204,7 +201,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(100, "\n    ");
             builder2.OpenComponent<MudStack>(101);
-            builder2.AddComponentParameter(102, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(102, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(103, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(104);
                 builder3.AddComponentParameter(105, "Typo", (Typo.subtitle1));
@@ -232,7 +229,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(116, "\n    ");
             builder2.OpenComponent<MudStack>(117);
-            builder2.AddComponentParameter(118, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(118, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(119, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(120);
                 builder3.AddComponentParameter(121, "Typo", (Typo.subtitle1));
@@ -261,7 +258,7 @@ public class QuestionDialog: ComponentBase
             builder2.CloseComponent();
             builder2.AddMarkupContent(132, "\n    ");
             builder2.OpenComponent<MudStack>(133);
-            builder2.AddComponentParameter(134, "Justify", ((Justify?)Justify.FlexStart));
+            builder2.AddComponentParameter(134, "Justify", (Justify.FlexStart));
             builder2.AddAttribute(135, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<MudText>(136);
                 builder3.AddComponentParameter(137, "Typo", (Typo.subtitle1));

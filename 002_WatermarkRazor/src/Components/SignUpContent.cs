@@ -112,10 +112,10 @@ namespace Watermark.Razor.Components
                 __builder.AddMarkupContent(61, "\n        ");
                 __builder.OpenComponent<MButton>(62);
                 // The send button stays disabled for the whole countdown started in
-                // ProcessSomething, so a second mail cannot be requested until _processing is
+                // SendVerificationCode, so a second mail cannot be requested until _processing is
                 // reset.
                 __builder.AddComponentParameter(63, "Disabled", RuntimeHelpers.TypeCheck(_processing));
-                __builder.AddComponentParameter(64, "OnClick", RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, ProcessSomething)));
+                __builder.AddComponentParameter(64, "OnClick", RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, SendVerificationCode)));
                 __builder.AddComponentParameter(65, "Color", "primary");
                 __builder.AddComponentParameter(66, "Small", true);
                 __builder.AddComponentParameter(67, "Style", "height:30px;");
@@ -301,7 +301,7 @@ namespace Watermark.Razor.Components
         /// Sends the e-mail code, then runs a 60-second resend lock. The address rules here match
         /// the ones in LoginOK.
         /// </summary>
-        private async void ProcessSomething()
+        private async void SendVerificationCode()
         {
             if (string.IsNullOrEmpty(UserName))
             {

@@ -141,7 +141,7 @@ namespace Watermark.Razor.Components
                     {
                         form.OpenComponent<MudStack>(57);
                         form.AddComponentParameter(58, "Row", true);
-                        form.AddComponentParameter(59, "Justify", (Justify?)Justify.SpaceBetween);
+                        form.AddComponentParameter(59, "Justify", Justify.SpaceBetween);
                         form.AddComponentParameter(60, "Style", "display:flex;align-items:center;");
                         form.AddComponentParameter(61, "ChildContent", (RenderFragment)(stack =>
                         {
@@ -157,7 +157,7 @@ namespace Watermark.Razor.Components
 
                             stack.OpenComponent<MudButton>(70);
                             stack.AddComponentParameter(71, "Disabled", _processing);
-                            stack.AddComponentParameter(72, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ProcessSomething));
+                            stack.AddComponentParameter(72, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SendVerificationCode));
                             stack.AddComponentParameter(73, "Variant", Variant.Filled);
                             stack.AddComponentParameter(74, "Color", Color.Primary);
                             stack.AddComponentParameter(75, "Size", Size.Small);
@@ -322,7 +322,7 @@ namespace Watermark.Razor.Components
             Snackbar.Add(info, severity, config => { config.ShowCloseIcon = false; });
         }
 
-        private async void ProcessSomething()
+        private async void SendVerificationCode()
         {
             // The address is checked with the same rules as LoginOK before any mail is requested.
             // A failure returns without calling the server.

@@ -486,7 +486,7 @@ namespace Watermark.Razor.Components
             }
 
             card.OpenComponent<Parts.CardTitle>(160);
-            card.AddComponentParameter(161, "t", t);
+            card.AddComponentParameter(161, "Template", t);
             card.AddComponentParameter(162, "ShowDesc", false);
             card.AddComponentParameter(163, "Small", true);
             card.AddComponentParameter(164, "Tags", GetTags(t.Tags));

@@ -43,7 +43,7 @@ public class ExpandPanel : ComponentBase
         builder.OpenComponent<Label>(9);
         builder.AddComponentParameter(10, "Name", Desc);
         builder.AddComponentParameter(11, "Small", false);
-        builder.AddComponentParameter(12, "Bold", (bool?)Bold);
+        builder.AddComponentParameter(12, "Bold", Bold);
         builder.CloseComponent();
         if (ShowSwitch)
         {
@@ -80,7 +80,7 @@ public class ExpandPanel : ComponentBase
         builder.OpenElement(23, "div");
         builder.AddAttribute(24, "style", "width:100%;height:auto;");
         builder.OpenComponent<MCard>(25);
-        builder.AddComponentParameter(26, "Show", (bool?)Expanded);
+        builder.AddComponentParameter(26, "Show", Expanded);
         // With FlexStart the content is left-aligned through the flex-start rule from the style
         // block.
         builder.AddComponentParameter(27, "class", "mx-auto py-0 " + (FlexStart ? "flex-start" : ""));

@@ -64,7 +64,7 @@ namespace Watermark.Razor.Parts
             builder.OpenComponent<Label>(17);
             builder.AddComponentParameter(18, "Name", Desc);
             builder.AddComponentParameter(19, "Small", false);
-            builder.AddComponentParameter(20, "Bold", (bool?)Bold);
+            builder.AddComponentParameter(20, "Bold", Bold);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(21, "\n        ");
@@ -94,7 +94,7 @@ namespace Watermark.Razor.Parts
             builder.OpenComponent<MCard>(31);
             // The body always stays in the tree and is hidden through Show, so ExpandTransition
             // can animate both opening and closing.
-            builder.AddComponentParameter(32, "Show", (bool?)Expanded);
+            builder.AddComponentParameter(32, "Show", Expanded);
             builder.AddComponentParameter(33, "Style", "width:100%;height:auto");
             builder.AddComponentParameter(34, "class", "mx-auto " + (FlexStart ? "flex-start2" : ""));
             builder.AddComponentParameter(35, "Elevation", (StringNumber)0);

@@ -33,7 +33,7 @@ public partial class SettingPanel
     /// 开关
     /// </summary>
     [Parameter]
-    public bool MSwith { get; set; }
+    public bool ShowSwitch { get; set; }
 
     /// <summary>
     /// 开关值
