@@ -123,7 +123,7 @@ public class SplitPage : PStackPageBase
             builder.AddComponentParameter(35, "Color", "primary");
             builder.AddComponentParameter(36, "Style", "height:48px;width:48px !important;");
             builder.AddComponentParameter(37, "Class", "mx-1");
-            builder.AddComponentParameter(38, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SelectSourceImageExif));
+            builder.AddComponentParameter(38, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddImage));
             builder.CloseComponent();
             builder.AddMarkupContent(39, "\n            ");
             builder.OpenComponent<MSortable<string>>(40);
@@ -217,20 +217,18 @@ public class SplitPage : PStackPageBase
             var target = Global.AppPath.ThumbnailFolder + Path.GetFileName(img);
             await Global.WriteThumbnailImageAsync(img, target);
             var bin = await Global.GetBase64(target);
-            var url = await JSRuntime.InvokeAsync<string>("byteToUrl", bin);
-            ImageUrlDic[img] = url;
+            ImageUrlDic[img] = await JSRuntime.InvokeAsync<string>("byteToUrl", bin);
         }
             // The first preview uses Images; later previews use Order. The preview passes true
             // here, while export passes false.
             var bytes = await helper.SplitImages(Images, horizon, true);
-            var dataUrl = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
-            Src = dataUrl;
+            Src = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
 }
 
 /// <summary>
 /// 选择图片
 /// </summary>
-private async void SelectSourceImageExif()
+private async void AddImage()
 {
     var file = await ClientInstance.PickAsync();
     // An image already in the list is not added twice: each list item is keyed by its path.
@@ -242,8 +240,7 @@ private async void SelectSourceImageExif()
         var target = Global.AppPath.ThumbnailFolder + name;
         await Global.WriteThumbnailImageAsync(file, target);
         var bin = await Global.GetBase64(target);
-        var url = await JSRuntime.InvokeAsync<string>("byteToUrl", bin);
-        ImageUrlDic[file] = url;
+        ImageUrlDic[file] = await JSRuntime.InvokeAsync<string>("byteToUrl", bin);
         // Images and Order grow only after the thumbnail and URL succeed, so an unreadable file
         // leaves both lists unchanged.
         Images.Add(file);
@@ -293,8 +290,7 @@ public async Task RefreshEditImage()
         SrcLoading = true;
         StateHasChanged();
         var bytes = await helper.SplitImages(Order, horizon, true);
-        var dataUrl = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
-        Src = dataUrl;
+        Src = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
     }
       catch (Exception ex)
         {

@@ -18,11 +18,11 @@ public partial class TestView : Microsoft.AspNetCore.Components.ComponentBase
 	async Task LoadTemplatesMarket()
 	{
 		// Reset before adding so repeated loads do not duplicate tabs; slide e maps to
-		// subscribed[e - 1], so order matters.
-		subscribed = [];
-		subscribed.Add(Tuple.Create("热门", "")); 
-		subscribed.Add(Tuple.Create("拼图", "")); 
-		subscribed.Add(Tuple.Create("最新", "")); 
+		// sections[e - 1], so order matters.
+		sections = [];
+		sections.Add(Tuple.Create("热门", "")); 
+		sections.Add(Tuple.Create("拼图", "")); 
+		sections.Add(Tuple.Create("最新", "")); 
 
 		StateHasChanged();
 	}
@@ -30,14 +30,14 @@ public partial class TestView : Microsoft.AspNetCore.Components.ComponentBase
 
 
 	/// <summary>
-	/// A value not in subscribed, such as this one, gives IndexOf -1, so the swiper index is -1 + 1
+	/// A value not in sections, such as this one, gives IndexOf -1, so the swiper index is -1 + 1
 	/// = 0 and the first slide shows.
 	/// </summary>
 	StringNumber tab = "我的下载";
 
 	List<string> tab1Head = ["我的下载", "我的收藏"];
 
-	List<Tuple<string, string>>? subscribed = [];
+	List<Tuple<string, string>>? sections = [];
 
 	[Microsoft.AspNetCore.Components.Inject]
 	NavigationManager navigationManager { get; set; }

@@ -199,7 +199,7 @@ public class MyTemplates : ComponentBase, IDisposable
                     // back on the shop instead of taking it off.
                     card.AddComponentParameter(97, "Color", t.Visible ? "" : "warning");
                     card.AddComponentParameter(98, "Style", "cursor:pointer;");
-                    card.AddComponentParameter(99, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TakOffOnShop(t)));
+                    card.AddComponentParameter(99, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TakeOffOnShop(t)));
                     card.AddAttribute(100, "ChildContent", (RenderFragment)(button =>
                     {
                         button.OpenComponent<MIcon>(101);
@@ -594,7 +594,7 @@ public class MyTemplates : ComponentBase, IDisposable
             StateHasChanged();
         }
     }
-    private async void TakOffOnShop(WMZipedTemplate t)
+    private async void TakeOffOnShop(WMZipedTemplate t)
     {
         if (Global.CurrentUser == null || string.IsNullOrEmpty(Global.CurrentUser.ID))
         {

@@ -42,7 +42,7 @@ namespace Watermark.Razor.Components
         /// Each entry pairs a section title with its templates, and BuildRenderTree draws them in
         /// list order. PageChanged relies on the "最新" section always being the last entry.
         /// </summary>
-        List<Tuple<string, List<Shared.Models.WMZipedTemplate>>> subscribed = new List<Tuple<string, List<Shared.Models.WMZipedTemplate>>>();
+        List<Tuple<string, List<Shared.Models.WMZipedTemplate>>> sections = new List<Tuple<string, List<Shared.Models.WMZipedTemplate>>>();
 
         /// <summary>
         /// Current 1-based page of the "最新" section, kept in step with the MPagination value.
@@ -149,7 +149,7 @@ namespace Watermark.Razor.Components
             }
             else
             {
-                foreach (var sub in subscribed)
+                foreach (var sub in sections)
                 {
                     builder.OpenComponent<MCol>(34);
                     builder.AddComponentParameter(35, "Cols", (StringNumber)12);
@@ -328,12 +328,12 @@ namespace Watermark.Razor.Components
             ZipedTemplates = recommendWatermarks.UnionBy(hottest, x => x.WatermarkId).UnionBy(newest, x => x.WatermarkId)
                 .UnionBy(splits, x => x.WatermarkId).ToList();
 
-            subUser = await IntiSubscribedUserList();
+            subUser = await LoadSubscribedUserList();
             // Ceiling division into pages of 12. For example, 25 templates gives (25 + 11) / 12 =
             // 3 pages, and 24 gives exactly 2. Like the "最新" section, it leaves out the templates
             // of subscribed designers.
             pageCount = (newest.Count(x => !subUser.Contains(x.UserId)) + 11) / 12;
-            subscribed = new List<Tuple<string, List<Shared.Models.WMZipedTemplate>>>();
+            sections = new List<Tuple<string, List<Shared.Models.WMZipedTemplate>>>();
             foreach (var su in subUser)
             {
                 // A subscribed designer with no visible templates in this result gets no section.
@@ -343,19 +343,19 @@ namespace Watermark.Razor.Components
                     // The section title is taken from the first template's display name, since
                     // subUser holds only IDs.
                     var sub = Tuple.Create(subModels[0].UserDisplayName, subModels);
-                    subscribed.Add(sub);
+                    sections.Add(sub);
                 }
             }
 
-            subscribed.Add(Tuple.Create("推荐", ZipedTemplates.Where(x => x.Recommend).ToList()));
+            sections.Add(Tuple.Create("推荐", ZipedTemplates.Where(x => x.Recommend).ToList()));
             // Templates from subscribed designers are left out of the popular and newest sections
             // because they already have their own sections. The recommended and split sections do
             // not filter them out.
-            subscribed.Add(Tuple.Create("热门", hottest.Where(x => !subUser.Contains(x.UserId)).ToList()));
-            subscribed.Add(Tuple.Create("拼图", splits));
+            sections.Add(Tuple.Create("热门", hottest.Where(x => !subUser.Contains(x.UserId)).ToList()));
+            sections.Add(Tuple.Create("拼图", splits));
             // Page slice of 12. For example, start = 3 skips 24 and takes the next 12. This must
             // stay the last Add, because PageChanged replaces the final entry.
-            subscribed.Add(Tuple.Create("最新", newest.Where(x => !subUser.Contains(x.UserId)).Skip((start - 1) * 12).Take(12).ToList()));
+            sections.Add(Tuple.Create("最新", newest.Where(x => !subUser.Contains(x.UserId)).Skip((start - 1) * 12).Take(12).ToList()));
 
             ZipedTemplates.ForEach(x =>
             {
@@ -453,7 +453,7 @@ namespace Watermark.Razor.Components
                 card.AddComponentParameter(142, "Small", true);
                 card.AddComponentParameter(143, "Color", t.Visible ? "" : "warning");
                 card.AddComponentParameter(144, "Class", "ml-1");
-                card.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { TakOffOnShop(t); }));
+                card.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { TakeOffOnShop(t); }));
                 card.AddAttribute(146, "ChildContent", (RenderFragment)(button =>
                 {
                     button.OpenComponent<MIcon>(147);
@@ -524,8 +524,7 @@ namespace Watermark.Razor.Components
         private async void Share(string id)
         {
             await ClipboardAction.Invoke(id);
-            var msg = "已复制ID到剪贴板";
-            Common.ShowMsg(PopupService, msg, AlertTypes.Success);
+            Common.ShowMsg(PopupService, "已复制ID到剪贴板", AlertTypes.Success);
         }
         bool showLogin = false;
         bool loading = false;
@@ -541,7 +540,7 @@ namespace Watermark.Razor.Components
                 if (Global.CurrentUser == null || string.IsNullOrEmpty(Global.CurrentUser.ID))
                 {
                     showLogin = true;
-                    //1. 提示先登录
+                    // 提示先登录
                     return;
                 }
             }
@@ -598,7 +597,7 @@ namespace Watermark.Razor.Components
         /// Returns an empty list when no one is logged in or the request fails. On failure the
         /// server message is also shown.
         /// </summary>
-        private async Task<List<string>> IntiSubscribedUserList()
+        private async Task<List<string>> LoadSubscribedUserList()
         {
             if (Global.CurrentUser == null || string.IsNullOrEmpty(Global.CurrentUser.ID))
             {
@@ -633,7 +632,7 @@ namespace Watermark.Razor.Components
         /// Shows nothing to the user on failure. On success it flips the local Visible flag without
         /// refetching, so the card updates at once.
         /// </summary>
-        private async void TakOffOnShop(WMZipedTemplate t)
+        private async void TakeOffOnShop(WMZipedTemplate t)
         {
             if (Global.CurrentUser == null || string.IsNullOrEmpty(Global.CurrentUser.ID))
             {
@@ -654,7 +653,7 @@ namespace Watermark.Razor.Components
         {
             ZipedTemplates = null;
             newest = null;
-            subscribed = null;
+            sections = null;
             if (OnCloseEvt.HasDelegate)
             {
                 OnCloseEvt.InvokeAsync();
@@ -673,14 +672,14 @@ namespace Watermark.Razor.Components
         }
 
         /// <summary>
-        /// Replaces only the last section, "最新", with the slice for page t and leaves the other
+        /// Replaces only the last section, "最新", with the slice for that page and leaves the other
         /// sections as they are.
         /// </summary>
-        private void PageChanged(int t)
+        private void PageChanged(int page)
         {
-            start = t;
-            subscribed.RemoveAt(subscribed.Count() - 1);
-            subscribed.Add(Tuple.Create("最新", newest.Where(x => !subUser.Contains(x.UserId)).Skip((start - 1) * 12).Take(12).ToList()));
+            start = page;
+            sections.RemoveAt(sections.Count() - 1);
+            sections.Add(Tuple.Create("最新", newest.Where(x => !subUser.Contains(x.UserId)).Skip((start - 1) * 12).Take(12).ToList()));
         }
     }
 }
