@@ -145,7 +145,7 @@ namespace Watermark.Shared.Models
             Post<bool>("templates/takeoff", new { WatermarkId = watermarkId });
 
         /// <summary>(模板是否已存在, 是否属于该用户)；失败时 (false, false)</summary>
-        public async Task<(bool, bool)> TemplateIsExsist(string watermarkId, string userId)
+        public async Task<(bool, bool)> TemplateExists(string watermarkId, string userId)
         {
             try
             {
@@ -158,7 +158,7 @@ namespace Watermark.Shared.Models
             }
         }
 
-        public bool FolderExsist(string watermarkId) => Directory.Exists(Global.AppPath.TemplatesFolder + watermarkId);
+        public bool FolderExists(string watermarkId) => Directory.Exists(Global.AppPath.TemplatesFolder + watermarkId);
 
         /// <summary>
         /// 下载模板：zip 存到 MarketFolder，解压到 TemplatesFolder/id/，版本号取服务器的

@@ -78,7 +78,7 @@ namespace Watermark.Tests
             var mine = Assert.Single(await api.GetWatermarks(user.ID, 1, 100, "countDesc"));
             Assert.Equal(canvas.ID, mine.WatermarkId);
             Assert.Equal(["街拍", "黑白"], mine.Tags);
-            Assert.Equal((true, true), await api.TemplateIsExsist(canvas.ID, user.ID));
+            Assert.Equal((true, true), await api.TemplateExists(canvas.ID, user.ID));
             using var http = new HttpClient();
             var preview = await http.GetAsync(Global.GetSrc(canvas.ID));
             Assert.Equal("image/jpeg", preview.Content.Headers.ContentType?.MediaType);
@@ -87,7 +87,7 @@ namespace Watermark.Tests
             Assert.Equal(2, (await api.GetVersions([canvas.ID, "unknown"])).data.Single(x => x.Key == canvas.ID).Value);
             Directory.Delete(dir, true);
             Assert.True(await api.Download(canvas.ID, user.ID));
-            Assert.True(api.FolderExsist(canvas.ID));
+            Assert.True(api.FolderExists(canvas.ID));
             Assert.Equal(2, Global.ReadConfigFromPath(Path.Combine(dir, "config.json")).Version);
         }
 
@@ -137,7 +137,7 @@ namespace Watermark.Tests
             Assert.False((await api.SendMail("tester@example.com")).success);
             Assert.Empty(await api.GetWatermarks("", 1, 10, "countDesc"));
             Assert.False((await api.GetILike("u")).success);
-            Assert.Equal((false, false), await api.TemplateIsExsist(SeedSingle, "u"));
+            Assert.Equal((false, false), await api.TemplateExists(SeedSingle, "u"));
             Assert.False(await api.Download(SeedSingle, "u"));
             Assert.False((await api.UploadWatermark("missing", "", 0, "", "")).success);
             await Global.InitTemplateMarket(api);

@@ -30,7 +30,7 @@ namespace Watermark.Razor.Components
 
         [Parameter] public EventCallback OnClose { get; set; }
 
-        void Submit()
+        void Exit()
         {
             if (OnClose.HasDelegate)
             {
@@ -86,7 +86,7 @@ namespace Watermark.Razor.Components
                 api.PageVisitRecord(ProgramPage.DesignPage, Global.DeviceType);
 
                 // 监听退出事件
-                NavController.StackPop += Poped;
+                NavController.StackPop += Popped;
             }
             catch (Exception ex)
             {
@@ -108,17 +108,17 @@ namespace Watermark.Razor.Components
             // timer instead of each starting its own render.
             if (debouncedAction == null)
             {
-                debouncedAction = new Debouncer(Work, 1000);
+                debouncedAction = new Debouncer(RenderPreview, 1000);
             }
             await debouncedAction.InvokeAsync();
         }
-        async Task Work()
+        async Task RenderPreview()
         {
             // The loading flag is raised and the page re-rendered before generation starts, so the
             // refresh button shows the spinner for the whole render.
             SrcLoading = true;
-            // InvokeAsync marshals the re-render onto the renderer's context, since Work may
-            // resume from the debouncer's timer.
+            // InvokeAsync marshals the re-render onto the renderer's context, since RenderPreview
+            // may resume from the debouncer's timer.
             await InvokeAsync(StateHasChanged);
             var data = await helper.GenerationAsync(CurrentCanvas, null, true, true);
             url= await JSRuntime.InvokeAsync<string>("byteToUrl", data);
@@ -191,17 +191,17 @@ namespace Watermark.Razor.Components
                 File.WriteAllText(directoryPath + Path.DirectorySeparatorChar + "config.json", json);
 
 
-                var downloadDirector = new WMZipedTemplate()
+                var savedTemplate = new WMZipedTemplate()
                 {
                     WatermarkId = templateId,
                     WMCanvas = cfg
                 };
                 // The copy's EXIF entry is keyed by its new ID and set to the default metadata.
-                downloadDirector.WMCanvas.Exif[downloadDirector.WMCanvas.ID] = ExifHelper.DefaultMeta;
-                downloadDirector.CanvasType = downloadDirector.WMCanvas.CanvasType;
-                var thumb = await helper.GenerationAsync(downloadDirector.WMCanvas, null, true, false);
-                downloadDirector.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", thumb);
-                GlobalCache.DownloadedTemplates.Add(downloadDirector);
+                savedTemplate.WMCanvas.Exif[savedTemplate.WMCanvas.ID] = ExifHelper.DefaultMeta;
+                savedTemplate.CanvasType = savedTemplate.WMCanvas.CanvasType;
+                var thumb = await helper.GenerationAsync(savedTemplate.WMCanvas, null, true, false);
+                savedTemplate.Src = await JSRuntime.InvokeAsync<string>("byteToUrl", thumb);
+                GlobalCache.DownloadedTemplates.Add(savedTemplate);
                 this.showDialog = false;
                 this.StateHasChanged();
             }
@@ -223,7 +223,7 @@ namespace Watermark.Razor.Components
         /// <summary>
         /// 页面被弹出时，自动缓存水印模板，提供快速查询
         /// </summary>
-        private async void Poped(object obj, PageStackPopEventArgs args)
+        private async void Popped(object obj, PageStackPopEventArgs args)
         {
             try
             {
@@ -252,7 +252,7 @@ namespace Watermark.Razor.Components
             {
                 // The handler unsubscribes itself after the first pop so a closed page does not
                 // react to later pops, also when anything above throws.
-                NavController.StackPop -= Poped;
+                NavController.StackPop -= Popped;
             }
         }
         bool? openSetting = false;

@@ -94,32 +94,32 @@ public class MyTemplates : ComponentBase, IDisposable
         }));
         row.CloseComponent();
 
-        foreach (var grid in wMTemplates)
+        foreach (var template in wMTemplates)
         {
             row.OpenComponent<MCol>(30);
             row.AddComponentParameter(31, "Cols", (StringNumber)3);
             row.AddAttribute(32, "ChildContent", (RenderFragment)(col =>
             {
                 col.OpenComponent<MarketCard>(33);
-                col.AddComponentParameter(34, "canvas", grid);
+                col.AddComponentParameter(34, "canvas", template);
                 col.AddComponentParameter(35, "DownloadEvt", EventCallback.Factory.Create<string>(this, Download));
                 col.AddComponentParameter(36, "Versions", Versions);
-                col.AddComponentParameter(37, "Name", grid.Name);
+                col.AddComponentParameter(37, "Name", template.Name);
                 // The indexer throws if the ID is missing, so every canvas in wMTemplates must
-                // already have a preview URL in pairs; InitTemplates fills pairs before it adds
-                // the canvas.
-                col.AddComponentParameter(38, "Src", pairs[grid.ID]);
+                // already have a preview URL in previewUrls; InitTemplates fills previewUrls before
+                // it adds the canvas.
+                col.AddComponentParameter(38, "Src", previewUrls[template.ID]);
                 col.AddAttribute(39, "ChildContent", (RenderFragment)(card =>
                 {
                     card.OpenComponent<IconButton>(40);
                     card.AddComponentParameter(41, "Icon", ICONS.CloudUpload);
-                    card.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Upload(grid.ID)));
+                    card.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Upload(template.ID)));
                     card.AddComponentParameter(43, "Class", "mx-1");
                     card.AddComponentParameter(44, "Elevation", (StringNumber)1);
                     card.CloseComponent();
                     card.OpenComponent<IconButton>(46);
                     card.AddComponentParameter(47, "Icon", ICONS.Edit);
-                    card.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => EditTemplate(grid)));
+                    card.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => EditTemplate(template)));
                     card.AddComponentParameter(49, "Class", "mx-1");
                     card.AddComponentParameter(50, "Elevation", (StringNumber)1);
                     card.CloseComponent();
@@ -127,7 +127,7 @@ public class MyTemplates : ComponentBase, IDisposable
                     card.CloseComponent();
                     card.OpenComponent<IconButton>(54);
                     card.AddComponentParameter(55, "Icon", ICONS.DeleteOutline);
-                    card.AddComponentParameter(56, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteTemplate(grid.ID)));
+                    card.AddComponentParameter(56, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteTemplate(template.ID)));
                     card.AddComponentParameter(57, "Class", "mx-1");
                     card.AddComponentParameter(58, "Color", "error");
                     card.AddComponentParameter(59, "Elevation", (StringNumber)1);
@@ -303,15 +303,15 @@ public class MyTemplates : ComponentBase, IDisposable
             Common.ShowMsg(PopupService, e.Message, Masa.Blazor.AlertTypes.Error);
         }
     }
-    Dictionary<string, string> pairs;
+    Dictionary<string, string> previewUrls;
     private async Task InitTemplates()
     {
         try
         {
             loading = true;
-            // pairs and wMTemplates are both rebuilt from scratch on every call, so a deleted or
-            // replaced folder leaves no stale preview or card.
-            pairs = new();
+            // previewUrls and wMTemplates are both rebuilt from scratch on every call, so a deleted
+            // or replaced folder leaves no stale preview or card.
+            previewUrls = new();
             if (!Directory.Exists(Global.AppPath.TemplatesFolder))
             {
                 Directory.CreateDirectory(Global.AppPath.TemplatesFolder);
@@ -330,11 +330,11 @@ public class MyTemplates : ComponentBase, IDisposable
                     // own ID, so it does not depend on any real photo.
                     canvas.Exif[canvas.ID] = ExifHelper.DefaultMeta;
                     await Global.InitFonts([canvas]);
-                    var bts = await helper.GenerationAsync(canvas, null, async: true);
-                    // pairs must be filled before the canvas is added on the next line, because
-                    // the StateHasChanged that follows may render the card, and the card reads
-                    // pairs[grid.ID].
-                    pairs[canvas.ID] = await JSRuntime.InvokeAsync<string>("byteToUrl", bts);
+                    var bytes = await helper.GenerationAsync(canvas, null, async: true);
+                    // previewUrls must be filled before the canvas is added on the next line,
+                    // because the StateHasChanged that follows may render the card, and the card
+                    // reads previewUrls[template.ID].
+                    previewUrls[canvas.ID] = await JSRuntime.InvokeAsync<string>("byteToUrl", bytes);
                     wMTemplates.Add(canvas);
                     // Rendering after each template lets cards appear one by one while the
                     // remaining previews are still being generated.
@@ -464,16 +464,16 @@ public class MyTemplates : ComponentBase, IDisposable
         {
             return;
         }
-        var tmp = wMTemplates.FirstOrDefault(c => c.ID == watermarkId);
+        var template = wMTemplates.FirstOrDefault(c => c.ID == watermarkId);
         showUpload.Show = true;
         // Empty strings are passed when the ID is no longer among the loaded local templates.
-        showUpload.Id = tmp?.ID ?? "";
-        showUpload.Name = tmp?.Name ?? "";
+        showUpload.Id = template?.ID ?? "";
+        showUpload.Name = template?.Name ?? "";
         StateHasChanged();
     }
     async Task<bool> ConfirmCover(string watermarkId)
     {
-        var c = await api.TemplateIsExsist(watermarkId,Global.CurrentUser?.ID);
+        var c = await api.TemplateExists(watermarkId,Global.CurrentUser?.ID);
         // Both flags true: the template exists online and belongs to this user, so overwriting
         // needs confirmation. Exists but not owned: the upload is refused. Not found: the upload
         // goes ahead.
@@ -502,7 +502,7 @@ public class MyTemplates : ComponentBase, IDisposable
     {
         // A template that is already in the local folder may only be replaced after the user
         // confirms.
-        if (api.FolderExsist(watermarkId))
+        if (api.FolderExists(watermarkId))
         {
 
             var isConfirmed = await PopupService.ConfirmAsync("确认覆盖", "本地已下载模板，确认覆盖？", Masa.Blazor.AlertTypes.Info);
@@ -530,19 +530,19 @@ public class MyTemplates : ComponentBase, IDisposable
         loading = true;
         var success = await api.Download(watermarkId, Global.CurrentUser?.ID ?? "");
         var message = "";
-        var  Severity = Masa.Blazor.AlertTypes.Success;
+        var  severity = Masa.Blazor.AlertTypes.Success;
         if(success)
         {
-            Severity = Masa.Blazor.AlertTypes.Success;
+            severity = Masa.Blazor.AlertTypes.Success;
             message = "下载成功";
             await InitTemplates();
         }
         else
         {
-            Severity = Masa.Blazor.AlertTypes.Error;
+            severity = Masa.Blazor.AlertTypes.Error;
             message = "下载失败";
         }
-        Common.ShowMsg(PopupService, message, Severity) ;
+        Common.ShowMsg(PopupService, message, severity) ;
         loading = false;
         StateHasChanged();
     }
@@ -555,10 +555,10 @@ public class MyTemplates : ComponentBase, IDisposable
         loading = true;
         var success = await api.Download(watermarkId, Global.CurrentUser?.ID??"");
         var message = "";
-        var Severity = Masa.Blazor.AlertTypes.Success;
+        var severity = Masa.Blazor.AlertTypes.Success;
         if (success)
         {
-            Severity = Masa.Blazor.AlertTypes.Success;
+            severity = Masa.Blazor.AlertTypes.Success;
             message = "下载成功";
             await InitTemplates();
             // Looked up again after the reload, because InitTemplates replaces every WMCanvas
@@ -571,10 +571,10 @@ public class MyTemplates : ComponentBase, IDisposable
         }
         else
         {
-            Severity = Masa.Blazor.AlertTypes.Error;
+            severity = Masa.Blazor.AlertTypes.Error;
             message = "下载失败";
         }
-        Common.ShowMsg(PopupService, message, Severity);
+        Common.ShowMsg(PopupService, message, severity);
         loading = false;
         StateHasChanged();
     }

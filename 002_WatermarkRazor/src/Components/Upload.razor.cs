@@ -127,17 +127,17 @@ public class Upload : ComponentBase, IAsyncDisposable
         }
     }
 
-    protected async Task OnSubmit(IBrowserFile efile)
+    protected async Task OnSubmit(IBrowserFile file)
     {
         try
         {
             // Only names ending in "pg" or "jpeg" are kept, which covers .jpg and .jpeg; anything
             // else is skipped silently.
-            if (efile == null || !(efile.Name.ToLower().EndsWith("pg") || efile.Name.ToLower().EndsWith("jpeg")))
+            if (file == null || !(file.Name.ToLower().EndsWith("pg") || file.Name.ToLower().EndsWith("jpeg")))
             {
                 return;
             }
-            string fileName = Path.GetFileName(efile.Name);
+            string fileName = Path.GetFileName(file.Name);
             // Originals go to a temp subfolder under their bare name, so a later file with the
             // same name overwrites the earlier one.
             string path = Path.Combine(Global.AppPath.ThumbnailFolder, "temp", fileName);
@@ -151,7 +151,7 @@ public class Upload : ComponentBase, IAsyncDisposable
             {
                 // Passing the file's own size as the limit lifts the default maximum read size for
                 // large photos.
-                await using (var stream = efile.OpenReadStream(efile.Size))
+                await using (var stream = file.OpenReadStream(file.Size))
                 {
                     await stream.CopyToAsync(fs);
                 }
@@ -159,11 +159,9 @@ public class Upload : ComponentBase, IAsyncDisposable
             //读取EXIF
             WMCanvas canvas = new();
             canvas.Path = path;
-            var exiff = canvas.Exif;
-            var id= canvas.ID;
             // The EXIF data is stored under the canvas's own ID, which also becomes the list
             // entry's ID below.
-            exiff[id] = await ExifHelper.ReadImageAsync(path);
+            canvas.Exif[canvas.ID] = await ExifHelper.ReadImageAsync(path);
             //保存缩略图
             await Task.Run(() =>
             {
@@ -192,11 +190,11 @@ public class Upload : ComponentBase, IAsyncDisposable
     /// Sends (busy flag, message, percent) to the parent; not awaited, and ignored when no handler
     /// is bound.
     /// </summary>
-    private void InvokeLoading(bool b,string m,int v)
+    private void InvokeLoading(bool busy,string message,int percent)
     {
         if (LoadingEvt.HasDelegate)
         {
-            LoadingEvt.InvokeAsync(Tuple.Create(b,m,v));
+            LoadingEvt.InvokeAsync(Tuple.Create(busy,message,percent));
         }
     }
 
