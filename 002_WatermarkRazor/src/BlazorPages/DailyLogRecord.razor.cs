@@ -12,10 +12,10 @@ namespace Watermark.Razor.BlazorPages;
 public class DailyLogRecord:PStackPageBase
 {
     public ChartOptions Options = new ChartOptions(){YAxisTicks = 200,MaxNumYAxisTicks=100};
-    public List<MudBlazor.ChartSeries> Series = new List<MudBlazor.ChartSeries>();
-    public string[] XAxisLabels = {};
-    public string[] XAxisLabels2 = {};
-    public List<MudBlazor.ChartSeries> Series2 = new List<MudBlazor.ChartSeries>();
+    public List<MudBlazor.ChartSeries> SignUpSeries = new List<MudBlazor.ChartSeries>();
+    public string[] SignUpXAxisLabels = {};
+    public string[] VisitXAxisLabels = {};
+    public List<MudBlazor.ChartSeries> VisitSeries = new List<MudBlazor.ChartSeries>();
     /// <summary>
     /// Month 0 stands for the whole year; 1 to 12 pick a single month.
     /// </summary>
@@ -35,7 +35,7 @@ public class DailyLogRecord:PStackPageBase
         {
             return month;
         }
-        // Setting Month only stores it; the month selector then reloads both charts through init.
+        // Setting Month only stores it; the month selector then reloads both charts through LoadCharts.
         set
         {
             month = value;
@@ -60,11 +60,11 @@ public class DailyLogRecord:PStackPageBase
             grid.AddMarkupContent(11, "\n    ");
             AddItem(grid, 12, Title("每日注册数"));
             grid.AddMarkupContent(13, "\n    ");
-            AddItem(grid, 14, Chart(ChartType.Line, Series, XAxisLabels, null));
+            AddItem(grid, 14, Chart(ChartType.Line, SignUpSeries, SignUpXAxisLabels, null));
             grid.AddMarkupContent(15, "\n    ");
             AddItem(grid, 16, Title("每日访问数"));
             grid.AddMarkupContent(17, "\n    ");
-            AddItem(grid, 18, Chart(ChartType.StackedBar, Series2, XAxisLabels2, Options));
+            AddItem(grid, 18, Chart(ChartType.StackedBar, VisitSeries, VisitXAxisLabels, Options));
         }));
         builder.CloseComponent();
     }
@@ -93,7 +93,7 @@ public class DailyLogRecord:PStackPageBase
         builder.AddComponentParameter(5, "Dense", true);
         builder.AddComponentParameter(6, "Value", Month);
         // The reload is awaited here, so its errors reach the renderer and the charts re-render once it ends.
-        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, async d => { Month = d; await init(); }));
+        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<int>(this, async d => { Month = d; await LoadCharts(); }));
         builder.AddComponentParameter(8, "ValueExpression", (Expression<Func<int>>)(() => Month));
         builder.CloseComponent();
     };
@@ -136,14 +136,14 @@ public class DailyLogRecord:PStackPageBase
 
     protected override async Task OnInitializedAsync()
     {
-        await init();
+        await LoadCharts();
     }
 
     /// <summary>
     /// Reads the field month, not the Month property, so reloading never re-enters the setter.
     /// Month 0 is sent to both calls as null.
     /// </summary>
-    private async Task init()
+    private async Task LoadCharts()
     {
         APIHelper api = new();
         API<List<APIHelper.GetUserSignUpInfoM>> result = await api.GetUserSignUpInfo("1",month == 0?null:month);
@@ -151,70 +151,70 @@ public class DailyLogRecord:PStackPageBase
         {
             // Builds one line per calendar month in the result. Each line's points are that
             // month's counts in day order.
-            var tp = result.data.GroupBy(x => x.Date.Month).Select(x => new { x.Key, MonthDetail = x.ToList() })
+            var months = result.data.GroupBy(x => x.Date.Month).Select(x => new { x.Key, MonthDetail = x.ToList() })
                 .ToList();
             // Assigns a new list rather than clearing the old one, so the list handed to the
             // previous render is left as it was.
-            Series = [];
-            foreach (var item in tp.OrderBy(x => x.Key))
+            SignUpSeries = [];
+            foreach (var item in months.OrderBy(x => x.Key))
             {
                 ChartSeries chart = new ChartSeries()
                 {
                     Name = item.Key.ToString()+"月",
                     Data = item.MonthDetail.OrderBy(x => x.Date.Day).Select(x => 1.0*x.Count).ToArray()
                 };
-                Series.Add(chart);
+                SignUpSeries.Add(chart);
             }
             // The x axis always carries labels 1 to 31, whatever the length of the selected month.
-            var tmp = new List<string>();
+            var labels = new List<string>();
             for (int i = 1; i <= 31; i++)
             {
-                tmp.Add(i.ToString());
+                labels.Add(i.ToString());
             }
-            XAxisLabels =tmp.ToArray();
+            SignUpXAxisLabels =labels.ToArray();
         }
 
-        var ret=await api.GetVisit("1",month == 0?null:month);
-        if (ret.success)
+        var visits=await api.GetVisit("1",month == 0?null:month);
+        if (visits.success)
         {
             // Gives one label per returned day, formatted as month-day, for example "03-07".
-            XAxisLabels2 = ret.data.Select(x => ((string)((dynamic)x).Date.ToString("MM-dd"))).ToArray();
+            VisitXAxisLabels = visits.data.Select(x => x.Date.ToString("MM-dd")).ToArray();
             // Maps "Device-Name" to counts, appended in the order the days come back. One entry
             // becomes one stacked series.
-            Dictionary<string, List<double>> d = new Dictionary<string,List<double>>();
-            foreach (dynamic item in ret.data)
+            Dictionary<string, List<double>> counts = new Dictionary<string,List<double>>();
+            foreach (var item in visits.data)
             {
                 // 获取item中的Platform属性
-                foreach (var item2 in item.Platform)
+                foreach (var platform in item.Platform)
                 {
-                    foreach (var item3 in item2.Page)
+                    foreach (var page in platform.Page)
                     {
                         // 获取Device、Name属性
-                        string key = (string)(item2.Device+"-"+item3.Name);
+                        string key = platform.Device+"-"+page.Name;
                         // 获取Count属性
-                        double count = (double)item3.Count;
+                        double count = page.Count;
                         // 将Count添加到字典中
-                        if (!d.ContainsKey(key))
+                        if (!counts.ContainsKey(key))
                         {
                             // The first time a key is seen, its list is created so that Add has a
                             // target.
-                            d[key] = new List<double>();
+                            counts[key] = new List<double>();
                         }
-                        d[key].Add(count);
+                        counts[key].Add(count);
                     }
                 }
             }
             // Series follow the dictionary's enumeration order, so the stacking order comes from
             // the order in which keys were first met.
-            Series2 = [];
-            foreach (KeyValuePair<string, List<double>> kvp in d)
+            VisitSeries = [];
+            foreach (KeyValuePair<string, List<double>> kvp in counts)
             {
                 ChartSeries chart = new ChartSeries()
                 {
                     Name = kvp.Key,
                     Data = kvp.Value.ToArray()
                 };
-                Series2.Add(chart);
+                VisitSeries.Add(chart);
             }
         }
     }
