@@ -392,11 +392,11 @@ public class SettingPage : PStackPageBase, IDisposable
         __builder.AddAttribute(180, "ChildContent", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<Watermark.Razor.Components.UpdateDialog>(181);
-            __builder2.AddComponentParameter(182, "CloseEvet", EventCallback.Factory.Create(this, () =>
+            __builder2.AddComponentParameter(182, "CloseEvt", EventCallback.Factory.Create(this, () =>
             {
                 showUpdateOverlay = false;
             }));
-            __builder2.AddComponentParameter(183, "UpdateEvet", EventCallback.Factory.Create(this, Update));
+            __builder2.AddComponentParameter(183, "UpdateEvt", EventCallback.Factory.Create(this, Update));
             // Passes the current progress so the dialog can mirror the same bar. It receives new
             // values on each re-render triggered by DownloadProgressChanged.
             __builder2.AddComponentParameter(184, "DownLoadProgress", DownLoadProgress);

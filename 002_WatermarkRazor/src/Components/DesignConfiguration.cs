@@ -549,9 +549,9 @@ namespace Watermark.Razor.Components
                         {
                             wmContainer.Controls.ForEach(z =>
                             {
-                                if (z is Watermark.Shared.Models.WMLogo logo1)
+                                if (z is Watermark.Shared.Models.WMLogo nestedLogo)
                                 {
-                                    Watermark.Shared.Models.Global.ImageFile2Base64(dic, folder + logo1.Path, logo1.ID);
+                                    Watermark.Shared.Models.Global.ImageFile2Base64(dic, folder + nestedLogo.Path, nestedLogo.ID);
                                 }
                             });
                         }
@@ -599,8 +599,8 @@ namespace Watermark.Razor.Components
             using var bitmap = SkiaSharp.SKBitmap.Decode(f);
             if (bitmap is null) return;
             using var codec = SkiaSharp.SKCodec.Create(f);
-            using var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
-            Watermark.Shared.Models.Global.WriteThumbnailImage(bitmap2, p);
+            using var orientedBitmap = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
+            Watermark.Shared.Models.Global.WriteThumbnailImage(orientedBitmap, p);
             Watermark.Shared.Models.Global.ImageFile2Base64(dic, p, "default");
             // dic.First() relies on ImageFile2Base64 having added exactly the "default" entry. An
             // empty dictionary would throw here.
@@ -665,9 +665,9 @@ namespace Watermark.Razor.Components
                 if (bitmap is null) { mContainer.Path = oldPath; return; }
 
                 using var codec = SkiaSharp.SKCodec.Create(mContainer.Path);
-                using var bitmap2 = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
+                using var orientedBitmap = Watermark.Shared.Models.WatermarkHelper.AutoOrient(codec, bitmap);
 
-                Watermark.Shared.Models.Global.WriteThumbnailImage(bitmap2, p);
+                Watermark.Shared.Models.Global.WriteThumbnailImage(orientedBitmap, p);
                 var dic = new ConcurrentDictionary<string, byte[]>();
                 Watermark.Shared.Models.Global.ImageFile2Base64(dic, p, mContainer.ID);
                 // Path is cut down to the bare file name only after the thumbnail has been

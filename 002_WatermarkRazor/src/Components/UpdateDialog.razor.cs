@@ -13,8 +13,8 @@ public class UpdateDialog : ComponentBase
     [Parameter] public string UpdateVersion { get; set; }
     [Parameter] public string UpdateMessage { get; set; }
     [Parameter] public int DownLoadProgress { get; set; } = 0;
-    [Parameter] public EventCallback UpdateEvet { get; set; }
-    [Parameter] public EventCallback CloseEvet { get; set; }
+    [Parameter] public EventCallback UpdateEvt { get; set; }
+    [Parameter] public EventCallback CloseEvt { get; set; }
 
     /// <summary>
     /// Sequence numbers are fixed per call site so the renderer can diff frames; keep them unique
@@ -123,25 +123,25 @@ public class UpdateDialog : ComponentBase
     }
 
     /// <summary>
-    /// Without a bound UpdateEvet the button does nothing; the returned task is awaited, so the
+    /// Without a bound UpdateEvt the button does nothing; the returned task is awaited, so the
     /// parent's errors reach the caller.
     /// </summary>
     private async Task Update()
     {
-        if (UpdateEvet.HasDelegate)
+        if (UpdateEvt.HasDelegate)
         {
-            await UpdateEvet.InvokeAsync();
+            await UpdateEvt.InvokeAsync();
         }
     }
 
     /// <summary>
-    /// Same rule as Update: no bound CloseEvet means the click is ignored.
+    /// Same rule as Update: no bound CloseEvt means the click is ignored.
     /// </summary>
     async Task Close()
     {
-        if (CloseEvet.HasDelegate)
+        if (CloseEvt.HasDelegate)
         {
-            await CloseEvet.InvokeAsync();
+            await CloseEvt.InvokeAsync();
         }
     }
 }
